@@ -1,0 +1,57 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using System;
+
+namespace SYRORIX.JobScheduler.Client.UI.Components.WrappedComponents;
+/// <summary>
+/// Wraps a decimal spin button with a floor of 0 and reports each change through ValueChanged.
+/// </summary>
+public class DoubleSpinButton : ComponentBase
+{
+    [Parameter]
+    public EventCallback<double> ValueChanged { get; set; }
+    object _initValue;
+    [Parameter]
+    public object InitValue { 
+        get => _initValue; 
+        set
+        {
+            if(_initValue == value)
+            {
+                return; 
+            }
+            _initValue = value;
+            // Null converts to 0 and a string that is not a number throws.
+            Value = Convert.ToDouble(value); 
+        }
+    }
+
+    double _value;
+    public double Value
+    {
+        get => _value;
+        set
+        {
+            if(_value == value)
+            {
+                return;
+            }
+            _value = value;
+            // Only a real change is reported, so setting the same number does not notify the
+            // parent.
+            ValueChanged.InvokeAsync(value);
+        }
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.SpinButton.SpinButton>(0);
+        __builder.AddAttribute(1, "MinValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(0));
+        // Wires the spin button to Value, so user edits go through the setter and raise
+        // ValueChanged.
+        __builder.AddAttribute(2, "bind-DecimalValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(Value));
+        __builder.AddAttribute(3, "bind-DecimalValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<double>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<double>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Value = __value, Value))));
+        __builder.CloseComponent();
+    }
+#pragma warning restore 1998
+}

@@ -1,0 +1,56 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using System;
+
+namespace SYRORIX.JobScheduler.Client.UI.Components.WrappedComponents;
+/// <summary>
+/// Wraps a whole-number spin button with a floor of 0 and reports each change through ValueChanged.
+/// </summary>
+public class IntSpinButton : ComponentBase
+{
+    [Parameter]
+    public EventCallback<int> ValueChanged { get; set; }
+    object _initValue;
+    [Parameter]
+    public object InitValue { 
+        get => _initValue; 
+        set
+        {
+            if(_initValue == value)
+            {
+                return;
+            }
+            _initValue = value;
+            // Null converts to 0; a double is rounded rather than truncated, and an out-of-range
+            // value throws.
+            Value = Convert.ToInt32(value);
+        }
+    }
+
+    int _value;
+    public int Value
+    {
+        get => _value;
+        set
+        {
+            if (_value == value)
+            {
+                return;
+            }
+            _value = value;
+            // Only a real change is reported, so setting the same number does not notify the
+            // parent.
+            ValueChanged.InvokeAsync(value);
+        }
+    }
+
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.SpinButton.SpinButton>(0);
+        __builder.AddAttribute(1, "MinValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(0));
+        __builder.AddAttribute(2, "WholeValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(Value));
+        __builder.AddAttribute(3, "WholeValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<int>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Value = __value, Value))));
+        __builder.CloseComponent();
+    }
+#pragma warning restore 1998
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Collections.Generic;
+
+namespace SYRORIX.JobScheduler.Client.UI.Services
+{
+    public class WpfPageNavigator
+    {
+        public event Action<Type> Navigate;
+        public event Action<Type, IDictionary<string,object>> NavigateWithParams;
+
+        public void NavigateTo(Type type)
+        {
+            var temp = Navigate;
+            if (temp != null)
+                temp(type);
+        }
+
+        public void NavigateTo(Type type, IDictionary<string,object> parameters)
+        {
+            var temp = NavigateWithParams;
+            if (temp != null)
+                temp(type, parameters);
+        }
+    }
+}
