@@ -53,13 +53,13 @@ public class Program
             Exception e = (Exception)eventArgs.ExceptionObject;
 
             // Write the error to the log file, creating the folder when it doesn't exist
-            string applicationFolder = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SYRORIX Task Scheduler";
+            string applicationFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SYRORIX Task Scheduler");
             if (!Directory.Exists(applicationFolder))
             {
                 Directory.CreateDirectory(applicationFolder);
             }
             // WriteAllText overwrites the file, so only the latest unhandled exception is kept.
-            File.WriteAllText(applicationFolder + @"\log.txt", "Simple Service Error on: {0} " + e.Message + e.StackTrace);
+            File.WriteAllText(Path.Combine(applicationFolder, "log.txt"), "Simple Service Error on: {0} " + e.Message + e.StackTrace);
         });
 
         // Blocks Main until the host stops; exceptions from Run arrive wrapped in an
@@ -68,7 +68,7 @@ public class Program
     }
 
     private NetworkDiscoveryService _networkDiscovery;
-    string _dbDataSource = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SYRORIX Task Scheduler\syrorix.scheduler.db";
+    string _dbDataSource = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "SYRORIX Task Scheduler", "syrorix.scheduler.db");
 
     public async Task Run(string[] args)
     {
@@ -163,9 +163,9 @@ public class Program
         if (File.Exists(_dbDataSource))
             return;
 
-        if (!Directory.Exists(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SYRORIX Job Scheduler"))
+        if (!Directory.Exists(Path.GetDirectoryName(_dbDataSource)))
         {
-            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\SYRORIX Job Scheduler");
+            Directory.CreateDirectory(Path.GetDirectoryName(_dbDataSource));
         }
 
         SQLiteConnection.CreateFile(_dbDataSource);
@@ -190,7 +190,7 @@ public class Program
     private void LoadPluginInAssemblies()
     {
         // Plugins are read from a Plugins folder beside the executable.
-        string pluginsFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\Plugins";
+        string pluginsFolder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Plugins");
 
         // Check if the specified directory exists
         if (Directory.Exists(pluginsFolder))

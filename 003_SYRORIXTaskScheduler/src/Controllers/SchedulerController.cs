@@ -1,9 +1,7 @@
 using TorviLix.Utilities.Http;
-using DormeNex.SYRORIX.Linker;
 using Microsoft.AspNetCore.Mvc;
 using Quartz;
 using Quartz.Impl.Matchers;
-using SYRORIX.TaskScheduler.Common.Database;
 using SYRORIX.TaskScheduler.Common.MAUI;
 using SYRORIX.TaskScheduler.Filters;
 using SYRORIX.TaskScheduler.Plugins;
