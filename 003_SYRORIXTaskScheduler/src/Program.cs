@@ -118,7 +118,7 @@ public class Program
                         // This is the same connection string as in CreateQuartzNetTables, so both
                         // point at one file.
                         config.UseSQLite($"Data Source={_dbDataSource};Version=3;Foreign Keys=ON;");
-                        config.UseJsonSerializer();
+                        config.UseSerializer<MigratorSerializer>();
                     });
 
                     // The in-process store keeps history in memory only, so it is empty after a

@@ -15,6 +15,8 @@ public class NetworkDiscoveryService : UdpServer
     {
         Port = port;
         MaxAmountOfServers = 1;
+        // Answers from the discovery port, so the client learns the server's address and port.
+        On(Ping, () => Send(Pong, LastMessageFrom));
         StartServer();
     }
 
