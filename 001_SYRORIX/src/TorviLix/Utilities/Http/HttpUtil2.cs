@@ -12,7 +12,6 @@ namespace TorviLix.Utilities.Http
 	using System.Text.Json.Serialization;
 	using System.Threading.Tasks;
 	using TorviLix.Utilities.LowLevelNetworking;
-    using SYRORIX.TaskScheduler.Models.General;
     using TorviLix.Utilities.Common;
     using System.Net.Http.Headers;
 

@@ -1,9 +1,7 @@
 using TorviLix.BlazorFluentUI.Components.Button;
-using TorviLix.BlazorFluentUI.Components.Checkbox;
 using TorviLix.BlazorFluentUI.Components.ChoiceGroup;
 using TorviLix.BlazorFluentUI.Components.Common;
 using TorviLix.BlazorFluentUI.Components.DropDown;
-using TorviLix.BlazorFluentUI.Components.MessageBar;
 using TorviLix.BlazorFluentUI.Components.TextField;
 using TorviLix.Utilities.Http;
 using Blazored.Toast.Configuration;

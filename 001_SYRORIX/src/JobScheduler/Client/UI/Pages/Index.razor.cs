@@ -1,11 +1,9 @@
 using TorviLix.BlazorFluentUI.Components.Button;
 using TorviLix.BlazorFluentUI.Components.Icon;
 using TorviLix.BlazorFluentUI.Components.Spinner;
-using TorviLix.BlazorFluentUI.Services;
 using TorviLix.Utilities.Common;
 using TorviLix.Utilities.Http;
 using TorviLix.Utilities.LowLevelNetworking;
-using TorviLix.Utilities.LowLevelNetworking.Models;
 using Blazored.Toast.Configuration;
 using Blazored.Toast.Services;
 using Microsoft.AspNetCore.Components;
