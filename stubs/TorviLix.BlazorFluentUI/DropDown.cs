@@ -85,8 +85,9 @@ namespace TorviLix.BlazorFluentUI.Components.DropDown
             var items = Items;
             if (IsMultiSelect)
             {
-                var picked = e.Value as IEnumerable<string> ?? new[] { Convert.ToString(e.Value) ?? "" };
-                var list = picked.Where(x => x != "").Select(x => items[int.Parse(x)]).ToList();
+                // The chosen options' values, an array for a multiple select.
+                var picked = e.Value as IEnumerable<object?> ?? new[] { e.Value };
+                var list = picked.Select(x => int.TryParse(Convert.ToString(x), out var i) ? i : -1).Where(i => i >= 0 && i < items.Count).Select(i => items[i]).ToList();
                 SelectedItems = list;
                 await Raise(SelectedItemsChanged, list);
             }
@@ -128,7 +129,8 @@ namespace TorviLix.BlazorFluentUI.Components.DropDown
             {
                 b.OpenElement(11, "option");
                 b.AddAttribute(12, "value", i.ToString());
-                b.AddAttribute(13, "selected", IsMultiSelect ? SelectedItems?.Contains(items[i]) == true : i == selected);
+                if (IsMultiSelect)
+                    b.AddAttribute(13, "selected", SelectedItems?.Contains(items[i]) == true);
                 b.AddContent(14, items[i]?.ToString());
                 b.CloseElement();
             }

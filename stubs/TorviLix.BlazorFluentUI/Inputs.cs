@@ -44,7 +44,8 @@ namespace TorviLix.BlazorFluentUI.Components.SpinButton
 {
     /// <summary>
     /// A number input. It edits DecimalValue when DecimalValueChanged is bound, else WholeValue;
-    /// entries below MinValue are raised to it and text that is not a number is ignored.
+    /// entries below MinValue are raised to it and text that is not a number is ignored. An entry
+    /// is only reported: the value shown is the one the parent passes back, as it may change it.
     /// </summary>
     public class SpinButton : ComponentBase
     {
@@ -63,15 +64,9 @@ namespace TorviLix.BlazorFluentUI.Components.SpinButton
                 return;
             value = Math.Max(value, MinValue);
             if (IsDecimal)
-            {
-                DecimalValue = value;
                 await DecimalValueChanged.InvokeAsync(value);
-            }
             else
-            {
-                WholeValue = (int)Math.Round(value);
-                await WholeValueChanged.InvokeAsync(WholeValue);
-            }
+                await WholeValueChanged.InvokeAsync((int)Math.Round(value));
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder b)

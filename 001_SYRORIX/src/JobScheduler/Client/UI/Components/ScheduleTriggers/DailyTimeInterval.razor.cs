@@ -68,15 +68,18 @@ namespace SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers
         }
 
         /// <summary>
-        /// A 12-hour clock face for a 24-hour time of day: 0 is 12 AM, 12 is 12 PM, 15 is 3 PM.
+        /// The 12-hour clock face of a 24-hour time of day: 0 is 12 AM, 12 is 12 PM, 15 is 3 PM.
         /// </summary>
         private static int Hour12(TimeSpan time) => time.Hours % 12 == 0 ? 12 : time.Hours % 12;
 
-        private static TimeSpan Time24(int hour12, int minutes, bool isAM) => new TimeSpan(hour12 % 12 + (isAM ? 0 : 12), minutes, 0);
+        /// <summary>
+        /// The time with its hour set from a 12-hour clock: 12 AM is 0, 3 PM is 15.
+        /// </summary>
+        private static TimeSpan WithHour(TimeSpan time, int hour12, bool isAM) => new TimeSpan(hour12 % 12 + (isAM ? 0 : 12), time.Minutes, time.Seconds);
 
         /// <summary>
-        /// One clock for one time of day. Each part the clock changes is combined with the other
-        /// two parts of the time held, so the clock echoing its parameters changes nothing.
+        /// One clock for one time of day. The part the clock changes replaces that part of the time
+        /// held, so the clock echoing its parameters changes nothing.
         /// </summary>
         private void AddClock(RenderTreeBuilder builder, int sequence, string label, Func<TimeSpan> get, Action<TimeSpan> write)
         {
@@ -85,11 +88,11 @@ namespace SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers
             builder.OpenComponent<Clock>(0);
             builder.AddAttribute(1, "Label", label);
             builder.AddAttribute(2, "Hour", Hour12(time));
-            builder.AddAttribute(3, "HourChanged", EventCallback.Factory.Create<int>(this, value => Set(get(), Time24(value, get().Minutes, get().Hours < 12), write)));
+            builder.AddAttribute(3, "HourChanged", EventCallback.Factory.Create<int>(this, value => Set(get(), WithHour(get(), value, get().Hours < 12), write)));
             builder.AddAttribute(4, "Minute", time.Minutes);
-            builder.AddAttribute(5, "MinuteChanged", EventCallback.Factory.Create<int>(this, value => Set(get(), new TimeSpan(get().Hours, value, 0), write)));
+            builder.AddAttribute(5, "MinuteChanged", EventCallback.Factory.Create<int>(this, value => Set(get(), new TimeSpan(get().Hours, value, get().Seconds), write)));
             builder.AddAttribute(6, "IsAM", time.Hours < 12);
-            builder.AddAttribute(7, "IsAMChanged", EventCallback.Factory.Create<bool>(this, value => Set(get(), Time24(Hour12(get()), get().Minutes, value), write)));
+            builder.AddAttribute(7, "IsAMChanged", EventCallback.Factory.Create<bool>(this, value => Set(get(), WithHour(get(), Hour12(get()), value), write)));
             builder.CloseComponent();
             builder.CloseRegion();
         }
