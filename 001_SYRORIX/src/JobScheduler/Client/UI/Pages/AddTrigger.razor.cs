@@ -160,6 +160,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                     // SelectedJob setter would empty MapData and refetch defaults, which would
                     // wipe the loaded trigger's parameter values.
                     _selectedJob = this.jobs.FirstOrDefault(x => x.DisplayName == this.Model.Job);
+                    // GetTrigger gives the job's display name, while AddTrigger looks the job up by
+                    // its key name.
+                    this.Model.Job = _selectedJob?.Name ?? this.Model.Job;
                     await TaskEx.WaitUntil(() => _misfireOptionsForJobType.Count > 0, 25);
                     _selectedMisFire = this._misfireOptionsForJobType.FirstOrDefault(x => x.Value == this.Model.MisfireInstruction.Value);
                 }
