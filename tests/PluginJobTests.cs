@@ -50,7 +50,7 @@ public class PluginJobTests : IClassFixture<PluginJobTests.Service>
         MapData =
         {
             new() { Name = "Text", Value = "hi" }, new() { Name = "Number", Value = 3 }, new() { Name = "Ratio", Value = 2.5 },
-            new() { Name = "Flag", Value = true }, new() { Name = "Folder", Value = folder }, new() { Name = "NextJob", Value = "WriteValuesJob" },
+            new() { Name = "Flag", Value = true }, new() { Name = "Folder", Value = folder }, new() { Name = "CadJob", Value = "Beam" },
             new() { Name = "Members", Value = new JobMembersData { AllMembers = false, PieceMarks = { "B1" } } },
         },
         SimpleTrigger = new() { RepeatInterval = 5, Unit = RepeatUnit.Minute, RepeatCount = 2 },
@@ -72,7 +72,7 @@ public class PluginJobTests : IClassFixture<PluginJobTests.Service>
         Assert.Equal(new (JobParameterType, string, string, bool)[]
         {
             (JobParameterType.String, "Text", "Hello", false), (JobParameterType.Integer, "Number", "0", false), (JobParameterType.Double, "Ratio", "0", false),
-            (JobParameterType.Boolean, "Flag", "False", false), (JobParameterType.Directory, "Folder", "", true), (JobParameterType.Job, "NextJob", "WriteValuesJob", false),
+            (JobParameterType.Boolean, "Flag", "False", false), (JobParameterType.Directory, "Folder", "", true), (JobParameterType.Job, "CadJob", "", false),
             (JobParameterType.JobMembers, "Members", "{\"AllMembers\":true,\"NoDummyMaterialsExceptConcrete\":false,\"NoDummyMaterialsExceptJoists\":false,\"PieceMarks\":[]}", false),
         }, parameters.Select(x => (x.Type, x.Name, $"{x.Value}", x.IsRequired)));
 
@@ -184,8 +184,8 @@ public class PluginJobTests : IClassFixture<PluginJobTests.Service>
 
         Assert.Equal(new[] { ("runs", HistoryStateType.Success), ("throws", HistoryStateType.Fail) }, runs.Select(x => (x.TriggerName, x.State)).Order());
         Assert.All(runs, x => Assert.Equal(("DEFAULT", "Write Values"), (x.JobGroup, x.JobName)));
-        Assert.Equal(new[] { "Flag=True", $"Folder={_folder}", "Members={\"AllMembers\":false,\"NoDummyMaterialsExceptConcrete\":false,\"NoDummyMaterialsExceptJoists\":false,\"PieceMarks\":[\"B1\"]}",
-            "NextJob=WriteValuesJob", "Number=3", "Ratio=2.5", "Text=hi", "__interal__.JobType=2" }, File.ReadAllLines(Path.Combine(_folder, "runs.txt")));
+        Assert.Equal(new[] { "CadJob=Beam", "Flag=True", $"Folder={_folder}", "Members={\"AllMembers\":false,\"NoDummyMaterialsExceptConcrete\":false,\"NoDummyMaterialsExceptJoists\":false,\"PieceMarks\":[\"B1\"]}",
+            "Number=3", "Ratio=2.5", "Text=hi", "__interal__.JobType=2" }, File.ReadAllLines(Path.Combine(_folder, "runs.txt")));
     }
 
     [Fact]

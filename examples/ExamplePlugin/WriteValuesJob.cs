@@ -14,7 +14,7 @@ namespace ExamplePlugin;
 [JobParameter(JobParameterType.Double, "Ratio")]
 [JobParameter(JobParameterType.Boolean, "Flag")]
 [JobParameter(JobParameterType.Directory, "Folder", null, true)]
-[JobParameter(JobParameterType.Job, "NextJob", nameof(WriteValuesJob))]
+[JobParameter(JobParameterType.Job, "CadJob", "")]
 [JobParameter(JobParameterType.JobMembers, "Members")]
 public class WriteValuesJob : IJob
 {

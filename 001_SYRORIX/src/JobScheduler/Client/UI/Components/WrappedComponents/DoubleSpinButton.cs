@@ -21,8 +21,9 @@ public class DoubleSpinButton : ComponentBase
                 return; 
             }
             _initValue = value;
-            // Null converts to 0 and a string that is not a number throws.
-            Value = Convert.ToDouble(value); 
+            // Null converts to 0 and a string that is not a number throws. Values read from JSON
+            // arrive as JsonElement and are read by their text.
+            Value = Convert.ToDouble(value is System.Text.Json.JsonElement element ? element.ToString() : value); 
         }
     }
 

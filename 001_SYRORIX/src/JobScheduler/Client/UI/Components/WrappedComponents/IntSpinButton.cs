@@ -22,8 +22,8 @@ public class IntSpinButton : ComponentBase
             }
             _initValue = value;
             // Null converts to 0; a double is rounded rather than truncated, and an out-of-range
-            // value throws.
-            Value = Convert.ToInt32(value);
+            // value throws. Values read from JSON arrive as JsonElement and are read by their text.
+            Value = Convert.ToInt32(value is System.Text.Json.JsonElement element ? element.ToString() : value);
         }
     }
 
