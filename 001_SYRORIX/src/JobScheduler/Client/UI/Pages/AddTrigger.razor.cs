@@ -165,6 +165,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                     this.Model.Job = _selectedJob?.Name ?? this.Model.Job;
                     await TaskEx.WaitUntil(() => _misfireOptionsForJobType.Count > 0, 25);
                     _selectedMisFire = this._misfireOptionsForJobType.FirstOrDefault(x => x.Value == this.Model.MisfireInstruction.Value);
+                    // An instruction the page does not offer (Quartz's default when none was given)
+                    // goes back as none given, which AddTrigger accepts for every kind.
+                    this.Model.MisfireInstruction = _selectedMisFire?.Value;
                 }
             }
         }
@@ -274,6 +277,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
             // The misfire lists arrive in OnInitializedAsync, and a choice can be made before
             // then.
             await TaskEx.WaitUntil(() => _misfireOptions.Count > 0, 25);
+            // A fetched trigger can replace the model, and bring its own type, while this waits; the
+            // call for that type then sets the editor up.
+            if (this.Model.TriggerType != triggerType) return;
             // This goes through the setter, so Model.MisfireInstruction is cleared too. The old
             // option belongs to another trigger type's list.
             this.SelectedMisFire = null;
