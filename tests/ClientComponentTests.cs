@@ -72,7 +72,7 @@ public abstract class ClientContext : BunitContext
     /// Finds the element and fires on it in one turn of the renderer, so that a render in between
     /// (the clock re-measures its dial 100 ms after each parameter set) cannot replace its handler.
     /// </summary>
-    protected static void On<T>(IRenderedComponent<T> cut, string selector, int index, Action<IElement> fire) where T : IComponent
+    internal static void On<T>(IRenderedComponent<T> cut, string selector, int index, Action<IElement> fire) where T : IComponent
     {
         cut.InvokeAsync(() => fire(cut.FindAll(selector)[index])).Wait();
     }
@@ -80,7 +80,7 @@ public abstract class ClientContext : BunitContext
     /// <summary>
     /// Picks the options with these texts, in the list's order as a browser reports them.
     /// </summary>
-    protected static void Pick(IElement select, params string[] texts)
+    internal static void Pick(IElement select, params string[] texts)
     {
         var values = select.QuerySelectorAll("option").Where(x => texts.Contains(x.TextContent)).Select(x => x.GetAttribute("value")!).ToArray();
         if (select.HasAttribute("multiple"))

@@ -154,6 +154,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                     // This goes through the setter, which builds a new EditContext for the fetched
                     // object.
                     this.Model = response.Content;
+                    // Rendering now raises the fetched type's change before the misfire is
+                    // selected below, so that change has no selection to clear.
+                    this.StateHasChanged();
                     //wait until the drop down items are loaded and the selections updated
                     await TaskEx.WaitUntil(() => this.jobs.Count > 0, 25);
                     // Backing fields are set instead of SelectedJob and SelectedMisFire. The
@@ -164,7 +167,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                     // its key name.
                     this.Model.Job = _selectedJob?.Name ?? this.Model.Job;
                     await TaskEx.WaitUntil(() => _misfireOptionsForJobType.Count > 0, 25);
-                    _selectedMisFire = this._misfireOptionsForJobType.FirstOrDefault(x => x.Value == this.Model.MisfireInstruction.Value);
+                    // Taken from the fetched type's list, which TriggerTypeChaged may not have
+                    // shown yet.
+                    _selectedMisFire = this._misfireOptions[this.Model.TriggerType].FirstOrDefault(x => x.Value == this.Model.MisfireInstruction.Value);
                 }
             }
         }
@@ -270,13 +275,17 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
         async void TriggerTypeChaged(TriggerType triggerType)
         {
             this.Model.TriggerType = triggerType;
+            // This goes through the setter, so Model.MisfireInstruction is cleared too. The old
+            // option belongs to another trigger type's list. It is cleared before the wait, so a
+            // call that finishes late cannot clear an option chosen since.
+            this.SelectedMisFire = null;
 
             // The misfire lists arrive in OnInitializedAsync, and a choice can be made before
             // then.
             await TaskEx.WaitUntil(() => _misfireOptions.Count > 0, 25);
-            // This goes through the setter, so Model.MisfireInstruction is cleared too. The old
-            // option belongs to another trigger type's list.
-            this.SelectedMisFire = null;
+            // A later call for another type (such as the edit page's fetched trigger) took over
+            // while this one waited, so its editor stays.
+            if (this.Model.TriggerType != triggerType) return;
             _misfireOptionsForJobType = _misfireOptions[triggerType];
 
             // DynamicComponent gets the whole dictionary. Keys left from another schedule type

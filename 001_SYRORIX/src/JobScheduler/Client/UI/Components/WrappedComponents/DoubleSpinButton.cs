@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;
+using System.Globalization;
+using System.Text.Json;
 
 namespace SYRORIX.JobScheduler.Client.UI.Components.WrappedComponents;
 /// <summary>
@@ -21,8 +23,9 @@ public class DoubleSpinButton : ComponentBase
                 return; 
             }
             _initValue = value;
-            // Null converts to 0 and a string that is not a number throws.
-            Value = Convert.ToDouble(value); 
+            // Null converts to 0 and a string that is not a number throws. Values read from JSON
+            // arrive as JsonElement and are read from their text, which JSON writes invariantly.
+            Value = value is JsonElement element ? Convert.ToDouble(element.ToString(), CultureInfo.InvariantCulture) : Convert.ToDouble(value);
         }
     }
 

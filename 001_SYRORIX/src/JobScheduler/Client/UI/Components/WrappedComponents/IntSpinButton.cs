@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;
+using System.Text.Json;
 
 namespace SYRORIX.JobScheduler.Client.UI.Components.WrappedComponents;
 /// <summary>
@@ -22,8 +23,9 @@ public class IntSpinButton : ComponentBase
             }
             _initValue = value;
             // Null converts to 0; a double is rounded rather than truncated, and an out-of-range
-            // value throws.
-            Value = Convert.ToInt32(value);
+            // value throws. Values read from JSON arrive as JsonElement and are read from their
+            // text.
+            Value = value is JsonElement element ? Convert.ToInt32(element.ToString()) : Convert.ToInt32(value);
         }
     }
 
