@@ -1,6 +1,8 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using System;
+using System.Globalization;
+using System.Text.Json;
 
 namespace SYRORIX.JobScheduler.Client.UI.Components.WrappedComponents;
 /// <summary>
@@ -22,8 +24,8 @@ public class DoubleSpinButton : ComponentBase
             }
             _initValue = value;
             // Null converts to 0 and a string that is not a number throws. Values read from JSON
-            // arrive as JsonElement and are read by their text.
-            Value = Convert.ToDouble(value is System.Text.Json.JsonElement element ? element.ToString() : value); 
+            // arrive as JsonElement and are read from their text, which JSON writes invariantly.
+            Value = value is JsonElement element ? Convert.ToDouble(element.ToString(), CultureInfo.InvariantCulture) : Convert.ToDouble(value);
         }
     }
 
