@@ -126,7 +126,7 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         Do(cut, () => Button(cut, "New Trigger").Click());
         Wait(cut, () => cut.Find(".displayText"));
         Do(cut, () => Pick(Labelled(cut, "Job Plugin", "select"), "Write Values"));
-        Wait(cut, () => Assert.Equal(["", "Beam", "Column"], Option(cut, "NextJob").QuerySelectorAll("option").Select(x => x.TextContent)));
+        Wait(cut, () => Assert.Equal(["", "Beam", "Column"], Option(cut, "CadJob").QuerySelectorAll("option").Select(x => x.TextContent)));
         Do(cut, () => Labelled(cut, "Trigger Name", "input").Change(name));
         return cut;
     }
@@ -196,7 +196,7 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         // list, and the members' toggles with the piecemark list.
         string Editor(string name) => string.Join(" ", Option(cut, name).QuerySelectorAll("input, select, button").Select(x => x.GetAttribute("step") ?? x.GetAttribute("type") ?? x.LocalName));
         Assert.Equal(["input", "1", "any", "checkbox", "button", "select", "checkbox checkbox checkbox select"],
-            new[] { "Text", "Number", "Ratio", "Flag", "Folder", "NextJob", "Members" }.Select(Editor));
+            new[] { "Text", "Number", "Ratio", "Flag", "Folder", "CadJob", "Members" }.Select(Editor));
         Wait(cut, () => Assert.Contains("The Task name must be unique", cut.Markup));
 
         Do(cut, () => Labelled(cut, "Trigger Name", "input").Change("daily"));
@@ -232,7 +232,7 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         Do(cut, () => Option(cut, "Ratio").QuerySelector("input")!.Change("1.5"));
         Do(cut, () => Option(cut, "Flag").QuerySelector("input")!.Change(true));
         Do(cut, () => Option(cut, "Folder").QuerySelector("button")!.Click());
-        Do(cut, () => Pick(Option(cut, "NextJob").QuerySelector("select")!, "Beam"));
+        Do(cut, () => Pick(Option(cut, "CadJob").QuerySelector("select")!, "Beam"));
         Do(cut, () => Option(cut, "Members").QuerySelector("input")!.Change(false));
         Wait(cut, () => Assert.Equal(["B1", "B2"], Option(cut, "Members").QuerySelectorAll("select option").Select(x => x.TextContent)));
         Do(cut, () => Pick(Option(cut, "Members").QuerySelector("select")!, "B2"));
@@ -242,22 +242,22 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         var file = Path.Combine(Folder, "fire-now.txt");
         for (var i = 0; i < 100 && !File.Exists(file); i++)
             await Task.Delay(100);
-        Assert.Equal(["Flag=True", $"Folder={Folder}", "Members={\"AllMembers\":false,\"NoDummyMaterialsExceptConcrete\":false,\"NoDummyMaterialsExceptJoists\":false,\"PieceMarks\":[\"B2\"]}",
-            "NextJob=Beam", "Number=7", "Ratio=1.5", "Text=typed", "__interal__.JobType=2"], await File.ReadAllLinesAsync(file));
+        Assert.Equal(["CadJob=Beam", "Flag=True", $"Folder={Folder}", "Members={\"AllMembers\":false,\"NoDummyMaterialsExceptConcrete\":false,\"NoDummyMaterialsExceptJoists\":false,\"PieceMarks\":[\"B2\"]}",
+            "Number=7", "Ratio=1.5", "Text=typed", "__interal__.JobType=2"], await File.ReadAllLinesAsync(file));
     }
 
     [Fact]
     public async Task EditOpensATriggerWithItsValuesAndSavingReplacesIt()
     {
         var trigger = PluginJobTests.Trigger("edited", TriggerType.DailyCron, Folder, (int)MisfireType.DoNothing);
-        trigger.MapData.Single(x => x.Name == "NextJob").Value = "Beam";
+        trigger.MapData.Single(x => x.Name == "CadJob").Value = "Beam";
         await Http.PostRequest<bool, AddTriggerDTO>("Scheduler/AddTrigger", trigger);
         var cut = Open("Triggers");
         Wait(cut, () => Assert.NotNull(TriggerRow(cut, "edited")));
         Do(cut, () => TriggerRow(cut, "edited")!.QuerySelector(".ms-Icon--Edit")!.ParentElement!.Click());
 
         Wait(cut, () => Assert.Equal(("2 : 30 PM", "Ignore Missed Task", "Beam", "B1"),
-            (cut.Find(".displayText").TextContent, Labelled(cut, "Misfire Instruction", "option[selected]")?.TextContent, Selected(cut, "NextJob"), Selected(cut, "Members"))));
+            (cut.Find(".displayText").TextContent, Labelled(cut, "Misfire Instruction", "option[selected]")?.TextContent, Selected(cut, "CadJob"), Selected(cut, "Members"))));
         Assert.Equal([true, false], cut.FindAll(".ms-ChoiceField input").Select(x => x.HasAttribute("checked")).Take(2));
         Assert.Equal([0, 2], cut.FindAll(".ms-CheckboxGroup input").Select((x, i) => (x, i)).Where(x => x.x.HasAttribute("checked")).Select(x => x.i));
         Assert.Equal(["hi", "3", "2.5"], new[] { "Text", "Number", "Ratio" }.Select(x => Option(cut, x).QuerySelector("input")!.GetAttribute("value")));
