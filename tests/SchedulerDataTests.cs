@@ -79,6 +79,10 @@ public class SchedulerDataTests
     {
         using var factory = new ServiceFactory();
         var client = factory.CreateClient();
+        // The hosted service may still be starting the scheduler, which would end a standby.
+        var scheduler = await Scheduler(factory);
+        for (var i = 0; i < 200 && !scheduler.IsStarted; i++)
+            await Task.Delay(50);
 
         Assert.True((await Get<bool>(client, "SchedulerData/Standby")).Content);
         Assert.True((await Get<SchedulerDataDTO>(client, "SchedulerData/GetData")).Content.MetaData.InStandbyMode);
