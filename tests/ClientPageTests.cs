@@ -172,6 +172,7 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         var cut = Open("Triggers");
 
         Wait(cut, () => Assert.NotNull(TriggerRow(cut, "listed")));
+        Assert.Single(cut.FindAll("td[style*=grid-column]"), x => x.TextContent == "Write Values");
         Assert.Contains("Next Fire Time (IST)", cut.Markup);
         Assert.Equal(["listed", "DEFAULT", "Write Values", Shown(trigger.StartTimeUtc), "", "", Shown(trigger.GetNextFireTimeUtc()!.Value)],
             TriggerRow(cut, "listed")!.Children.Take(7).Select(x => x.TextContent));
@@ -296,6 +297,17 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         Do(cut, () => cut.FindAll(".ms-Toggle input")[1].Change(false));
         Do(cut, () => Pick(cut.Find("select"), tokyo.DisplayName!));
         Assert.Equal(tokyo.Id, Saved().UiConfig.TimeZoneID);
+    }
+
+    [Fact]
+    public async Task AServiceThatRefusesTheConnectionAnswersCouldNotConnect()
+    {
+        var config = new JsonConfigService("SYRORIX Task Scheduler");
+        config.Configuration.ServerConfig = new() { ServerLocation = "127.0.0.1", ServerPort = ServiceFactory.FreePort() };
+
+        var result = await new HttpUtil2(config, new NetworkDiscovery(0, false)).GetRequest<List<TriggerDTO>>("Trigger/GetTriggers");
+
+        Assert.Equal((HttpStatusCode.InternalServerError, "Could not Connect"), (result.Status, result.Errors.Keys.Single()));
     }
 
     [Fact]

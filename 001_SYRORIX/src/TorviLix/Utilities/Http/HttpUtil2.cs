@@ -67,7 +67,7 @@ namespace TorviLix.Utilities.Http
             }
             catch (Exception ex)
             {
-                if (ex.Message.Contains("No connection could be made because the target machine actively refused it."))
+                if (ex.Message.Contains("No connection could be made because the target machine actively refused it.") || ex.Message.Contains("Connection refused"))
                 {
                     return new ResponseContent<T>()
                     {

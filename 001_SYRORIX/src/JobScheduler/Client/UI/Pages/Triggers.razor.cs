@@ -163,6 +163,17 @@ public class Triggers : ComponentBase
                 // grid columns stay aligned.
                 var buttonStyle = "display: " + (trigger.Type == TriggerType.System ? "none" : "block") + ";";
 
+                // The service marks each job's first trigger, so each job gets one header row.
+                if (trigger.JobHeaderSeparator)
+                {
+                    builder.OpenElement(76, "tr");
+                    builder.OpenElement(77, "td");
+                    builder.AddAttribute(78, "style", "grid-column: 1 / -1; font-weight: 600;");
+                    builder.AddContent(79, trigger.JobName);
+                    builder.CloseElement();
+                    builder.CloseElement();
+                }
+
                 builder.OpenElement(22, "tr");
                 builder.OpenElement(23, "td");
                 builder.AddContent(24, trigger.TriggerName);
