@@ -300,6 +300,23 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
     }
 
     [Fact]
+    public async Task EditingAFireNowTriggerSavedWithoutAMisfireChoiceSavesIt()
+    {
+        // Quartz stores its default instruction (0), which the page does not offer.
+        await Http.PostRequest<bool, AddTriggerDTO>("Scheduler/AddTrigger", PluginJobTests.Trigger("unchosen", TriggerType.Simple, Folder));
+        var cut = Open("Triggers");
+        Wait(cut, () => Assert.NotNull(TriggerRow(cut, "unchosen")));
+        Do(cut, () => TriggerRow(cut, "unchosen")!.QuerySelector(".ms-Icon--Edit")!.ParentElement!.Click());
+        Wait(cut, () => Assert.Contains("Fire Now Trigger Properties", cut.Markup));
+
+        Do(cut, () => Option(cut, "Text").QuerySelector("input")!.Change("again"));
+        Do(cut, () => Button(cut, "Save").Click());
+
+        Wait(cut, () => Assert.NotNull(TriggerRow(cut, "unchosen")));
+        Assert.Equal("again", (await GetTrigger("unchosen")).Content.MapData.Single(x => x.Name == "Text").Value!.ToString());
+    }
+
+    [Fact]
     public async Task AServiceThatRefusesTheConnectionAnswersCouldNotConnect()
     {
         var config = new JsonConfigService("SYRORIX Task Scheduler");
