@@ -43,7 +43,7 @@ public enum RepeatUnit
 /// <summary>
 /// Values equal Quartz's MisfireInstruction constants for the trigger kind each is offered with, so
 /// a stored instruction is found again. -1 stands for "none given" in AddTrigger, so Quartz's own
-/// -1 (ignore misfires) is given another value here.
+/// -1 (ignore misfires) is given another value here, and GetTrigger reports it as that value.
 /// </summary>
 public enum MisfireType
 {

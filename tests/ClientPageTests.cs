@@ -250,14 +250,14 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
     [Fact]
     public async Task EditOpensATriggerWithItsValuesAndSavingReplacesIt()
     {
-        var trigger = PluginJobTests.Trigger("edited", TriggerType.DailyCron, Folder, (int)MisfireType.DoNothing);
+        var trigger = PluginJobTests.Trigger("edited", TriggerType.DailyCron, Folder, (int)MisfireType.IgnoreMisfirePolicy);
         trigger.MapData.Single(x => x.Name == "CadJob").Value = "Beam";
         await Http.PostRequest<bool, AddTriggerDTO>("Scheduler/AddTrigger", trigger);
         var cut = Open("Triggers");
         Wait(cut, () => Assert.NotNull(TriggerRow(cut, "edited")));
         Do(cut, () => TriggerRow(cut, "edited")!.QuerySelector(".ms-Icon--Edit")!.ParentElement!.Click());
 
-        Wait(cut, () => Assert.Equal(("2 : 30 PM", "Ignore Missed Task", "Beam", "B1"),
+        Wait(cut, () => Assert.Equal(("2 : 30 PM", "Run All Missed Tasks", "Beam", "B1"),
             (cut.Find(".displayText").TextContent, Labelled(cut, "Misfire Instruction", "option[selected]")?.TextContent, Selected(cut, "CadJob"), Selected(cut, "Members"))));
         Assert.Equal([true, false], cut.FindAll(".ms-ChoiceField input").Select(x => x.HasAttribute("checked")).Take(2));
         Assert.Equal([0, 2], cut.FindAll(".ms-CheckboxGroup input").Select((x, i) => (x, i)).Where(x => x.x.HasAttribute("checked")).Select(x => x.i));
@@ -271,7 +271,7 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
 
         Wait(cut, () => Assert.NotNull(TriggerRow(cut, "edited")));
         var saved = (await GetTrigger("edited")).Content;
-        Assert.Equal(("Write Values", "0 30 16 ? * MON,WED *", (int)MisfireType.DoNothing, "changed"),
+        Assert.Equal(("Write Values", "0 30 16 ? * MON,WED *", (int)MisfireType.IgnoreMisfirePolicy, "changed"),
             (saved.Job, saved.DailyCronTrigger!.CronExpression, saved.MisfireInstruction, $"{saved.MapData.Single(x => x.Name == "Text").Value}"));
     }
 

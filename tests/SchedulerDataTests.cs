@@ -79,9 +79,10 @@ public class SchedulerDataTests
     {
         using var factory = new ServiceFactory();
         var client = factory.CreateClient();
-        // The hosted service may still be starting the scheduler, which would end a standby.
+        // The hosted service may still be starting the scheduler, which would end a standby. Quartz
+        // marks it started before it leaves standby, so wait for the latter.
         var scheduler = await Scheduler(factory);
-        for (var i = 0; i < 200 && !scheduler.IsStarted; i++)
+        for (var i = 0; i < 200 && scheduler.InStandbyMode; i++)
             await Task.Delay(50);
 
         Assert.True((await Get<bool>(client, "SchedulerData/Standby")).Content);

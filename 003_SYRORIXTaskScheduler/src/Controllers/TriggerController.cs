@@ -182,7 +182,7 @@ namespace SYRORIX.TaskScheduler.Controllers
                 Priority = trigger.Priority,
                 IsCopy = false,
                 MapData = await GetJobParams(trigger.JobDataMap, trigger),
-                MisfireInstruction = trigger.MisfireInstruction,
+                MisfireInstruction = trigger.MisfireInstruction == MisfireInstruction.IgnoreMisfirePolicy ? (int)MisfireType.IgnoreMisfirePolicy : trigger.MisfireInstruction,
                 StartTimeUtc = trigger.StartTimeUtc.ToString(),
                 EndTimeUtc = trigger.EndTimeUtc.ToString(),
                 DailyTrigger = null,
