@@ -156,7 +156,7 @@ public class PluginJobTests : IClassFixture<PluginJobTests.Service>
     }
 
     [Fact]
-    public async Task CheckNameAndDeleteTrigger()
+    public async Task CheckNameDeleteTriggerAndEditingADeletedTriggerIsRefused()
     {
         await _http.PostRequest<bool, AddTriggerDTO>(AddTrigger, Trigger("to-delete", TriggerType.DailyCron, _folder));
         var name = new QueryStringParam("name", "to-delete");
@@ -168,6 +168,11 @@ public class PluginJobTests : IClassFixture<PluginJobTests.Service>
         Assert.True((await _http.GetRequest<bool>("api/Trigger/CheckName", name)).Content);
         var again = await _http.DeleteRequest<bool>("api/Trigger/DeleteTrigger", triggerName);
         Assert.Equal((HttpStatusCode.BadRequest, false), (again.Status, again.Content));
+
+        var edit = Trigger("to-delete", TriggerType.DailyCron, _folder);
+        (edit.IsNew, edit.OldName, edit.OldGroup) = (false, "to-delete", "DEFAULT");
+        var edited = await _http.PostRequest<bool, AddTriggerDTO>(AddTrigger, edit);
+        Assert.Equal((HttpStatusCode.BadRequest, false), (edited.Status, edited.Content));
     }
 
     [Fact]
@@ -177,13 +182,16 @@ public class PluginJobTests : IClassFixture<PluginJobTests.Service>
         ok.SimpleTrigger!.RepeatCount = 0;
         Assert.True((await _http.PostRequest<bool, AddTriggerDTO>(AddTrigger, ok)).Content);
         Assert.True((await _http.PostRequest<bool, AddTriggerDTO>(AddTrigger, Trigger("throws", TriggerType.Simple, Path.Combine(_folder, "missing")))).Content);
+        // A job of another group, deleted once its only trigger has fired.
+        var scheduler = await _service.Services.GetRequiredService<ISchedulerFactory>().GetScheduler();
+        await scheduler.ScheduleJob(JobBuilder.Create<OtherJob>().WithIdentity("once", "other").Build(), TriggerBuilder.Create().WithIdentity("once", "other").StartNow().Build());
 
         List<HistoryItemDTO> runs = new();
-        for (var i = 0; i < 100 && runs.Count(x => x.State != HistoryStateType.Stale) < 2; i++, await Task.Delay(100))
-            runs = (await _http.GetRequest<List<HistoryItemDTO>>("api/History/GetHistory")).Content.Where(x => x.TriggerName is "runs" or "throws").ToList();
+        for (var i = 0; i < 100 && runs.Count(x => x.State != HistoryStateType.Stale) < 3; i++, await Task.Delay(100))
+            runs = (await _http.GetRequest<List<HistoryItemDTO>>("api/History/GetHistory")).Content.Where(x => x.TriggerName is "runs" or "throws" or "once").ToList();
 
-        Assert.Equal(new[] { ("runs", HistoryStateType.Success), ("throws", HistoryStateType.Fail) }, runs.Select(x => (x.TriggerName, x.State)).Order());
-        Assert.All(runs, x => Assert.Equal(("DEFAULT", "Write Values"), (x.JobGroup, x.JobName)));
+        Assert.Equal(new[] { ("DEFAULT", "Write Values", "runs", HistoryStateType.Success), ("DEFAULT", "Write Values", "throws", HistoryStateType.Fail), ("other", "once", "once", HistoryStateType.Success) },
+            runs.Select(x => (x.JobGroup, x.JobName, x.TriggerName, x.State)).Order());
         Assert.Equal(new[] { "CadJob=Beam", "Flag=True", $"Folder={_folder}", "Members={\"AllMembers\":false,\"NoDummyMaterialsExceptConcrete\":false,\"NoDummyMaterialsExceptJoists\":false,\"PieceMarks\":[\"B1\"]}",
             "Number=3", "Ratio=2.5", "Text=hi", "__interal__.JobType=2" }, File.ReadAllLines(Path.Combine(_folder, "runs.txt")));
     }

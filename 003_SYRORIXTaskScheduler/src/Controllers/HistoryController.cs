@@ -69,10 +69,11 @@ public class HistoryController : ControllerBase
             var jobKey = h.Job.Split('.');
             var triggerKey = h.Trigger.Split('.');
 
-            // Looks the job up in the default group, where Startup registers plugin jobs.
-            var jobDetail = await _scheduler.GetJobDetail(new JobKey(jobKey[1]));
+            // Looks the job up in its own group; a job deleted since has no detail and keeps its
+            // key name.
+            var jobDetail = await _scheduler.GetJobDetail(new JobKey(jobKey[1], jobKey[0]));
 
-            var attributes = jobDetail.JobType.CustomAttributes.ToList();
+            var attributes = jobDetail?.JobType.CustomAttributes.ToList() ?? [];
             var attribute = attributes.FirstOrDefault(x => x.AttributeType == typeof(JobNameAttribute));
 
             var name = jobKey[1];

@@ -115,10 +115,9 @@ namespace SYRORIX.TaskScheduler.Controllers
                         bool isRequired = Convert.ToBoolean(attribute.ConstructorArguments[3].Value);
 
                         var defaultValue = attribute.ConstructorArguments[2].Value;
-                        // Named arguments are consulted only when the positional flag is false. If
-                        // a DefaultValue named argument is absent, FirstOrDefault yields an empty
-                        // argument whose value is null, which replaces the positional default and
-                        // then falls through to the type default below.
+                        // Named arguments are consulted only when the positional flag is false. An
+                        // absent named argument yields an empty argument whose value is null, which
+                        // leaves the positional value in place.
                         if (!isRequired && attribute.NamedArguments.Count > 0)
                         {
                             var isRequiredArg = attribute.NamedArguments.FirstOrDefault(x => x.MemberName == "IsRequired");
@@ -127,7 +126,10 @@ namespace SYRORIX.TaskScheduler.Controllers
                                 isRequired = ((bool?)isRequiredArg.TypedValue.Value)!.Value;
                             }
                             var defaultValueArg = attribute.NamedArguments.FirstOrDefault(x => x.MemberName == "DefaultValue");
-                            defaultValue = defaultValueArg.TypedValue.Value;
+                            if (defaultValueArg.TypedValue.Value != null)
+                            {
+                                defaultValue = defaultValueArg.TypedValue.Value;
+                            }
                         }
 
                         // A null default is replaced by the zero value for the parameter type, so
@@ -474,8 +476,16 @@ namespace SYRORIX.TaskScheduler.Controllers
             else
             {
                 // The old key must identify the trigger being replaced; the new trigger t may
-                // carry a different name and group.
-                await _scheduler.RescheduleJob(new TriggerKey(trigger.OldName, trigger.OldGroup), t);
+                // carry a different name and group. Without it nothing is scheduled.
+                if (await _scheduler.RescheduleJob(new TriggerKey(trigger.OldName, trigger.OldGroup), t) == null)
+                {
+                    return new BadRequestObjectResult(new ResponseContent<bool>()
+                    {
+                        Content = false,
+                        Errors = new Dictionary<string, List<string>>() { { "Trigger Not found", new List<string>() { $"The trigger with name: {trigger.OldName} was not found" } } },
+                        Status = HttpStatusCode.BadRequest
+                    });
+                }
             }
 
             return new OkObjectResult(new ResponseContent<bool>()

@@ -385,7 +385,7 @@ namespace SYRORIX.TaskScheduler.Controllers
             }
             else
             {
-                return new BadRequestObjectResult(new ResponseContent<bool>() { Content = false, Errors = null, Status = System.Net.HttpStatusCode.OK });
+                return new BadRequestObjectResult(new ResponseContent<bool>() { Content = false, Errors = null, Status = System.Net.HttpStatusCode.BadRequest });
             }
         }
 
