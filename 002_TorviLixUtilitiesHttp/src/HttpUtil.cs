@@ -27,9 +27,9 @@ namespace TorviLix.Utilities.Http
             int i = 0;
             foreach (var item in args)
             {
-                // Names and values are appended without URL encoding, so values containing "&",
-                // "=" or spaces change the query. With no args the URL is sent unchanged.
-                queryString.Append((i > 0 ? "&" : "?") + item.Name + "=" + item.Value);
+                // Values are URL encoded, so "&", "=" or spaces in them reach the server as typed.
+                // With no args the URL is sent unchanged.
+                queryString.Append((i > 0 ? "&" : "?") + item.Name + "=" + WebUtility.UrlEncode(item.Value));
 
                 i++;
             }
@@ -137,28 +137,30 @@ namespace TorviLix.Utilities.Http
             int i = 0;
             foreach (var item in args)
             {
-                queryString.Append((i > 0 ? "&" : "?") + item.Name + "=" + item.Value);
+                queryString.Append((i > 0 ? "&" : "?") + item.Name + "=" + WebUtility.UrlEncode(item.Value));
 
                 i++;
             }
 
             var response = await _httpClient.DeleteAsync(url + queryString.ToString());
 
-            // DELETE has no 500 branch; a server error body goes through deserialization like any
-            // other reply.
             if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
                 return new ResponseContent<T>() { Status = HttpStatusCode.Unauthorized };
             }
+            else if (response.StatusCode == HttpStatusCode.InternalServerError)
+            {
+                return new ResponseContent<T>() { Status = HttpStatusCode.InternalServerError };
+            }
 
             string results = await response.Content.ReadAsStringAsync();
 
-            // A null JSON literal yields a null data object, so reading Content throws.
+            // A null JSON literal yields a null data object, which gives default content.
             var data = JsonSerializer.Deserialize<GetResponse<T>>(results, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
 
             return new ResponseContent<T>()
             {
-                Content = data.Content,
+                Content = data == null ? default(T) : data.Content,
                 Status = response.StatusCode
             };
         }
