@@ -1,14 +1,17 @@
 using System.Net;
 using System.Text.Json;
 using AngleSharp.Dom;
+using Blazored.Toast;
 using Bunit;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.DependencyInjection;
 using SYRORIX.JobScheduler.Client.UI.Components;
 using SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers;
+using SYRORIX.JobScheduler.Client.UI.Models;
 using SYRORIX.JobScheduler.Client.UI.Services;
 using SYRORIX.TaskScheduler.Common.MAUI;
+using SYRORIX.TaskScheduler.Plugins;
 using TorviLix.Utilities.Http;
 
 namespace SYRORIX.TaskScheduler.Tests;
@@ -93,6 +96,7 @@ public abstract class ClientContext : BunitContext
 public class CronBuilderTests : ClientContext
 {
     // Tabs: 0 seconds, 1 minutes, 2 hours, 3 days, 4 months, 5 years; choices in page order.
+    // YYYY stands for the current year, the first one offered.
     [Theory]
     [InlineData(0, 1, new[] { "15", "5" }, "5/15 * * ? * * *")]
     [InlineData(0, 2, new string[0], "0 * * ? * * *")]
@@ -109,12 +113,17 @@ public class CronBuilderTests : ClientContext
     [InlineData(3, 7, new[] { "Friday" }, "* * * ? * 6L *")]
     [InlineData(3, 8, new[] { "3" }, "* * * L-3 * ? *")]
     [InlineData(3, 9, new[] { "15th" }, "* * * 15W * ? *")]
+    [InlineData(3, 9, new[] { "22nd" }, "* * * 22W * ? *")]
     [InlineData(3, 10, new[] { "2nd", "Friday" }, "* * * ? * 6#2 *")]
-    [InlineData(4, 1, new[] { "3", "March" }, "* * * ? March/3 * *")]
-    [InlineData(4, 3, new[] { "March", "June" }, "* * * ? March-June * *")]
-    [InlineData(5, 2, new string[0], "* * * ? * * 1")]
+    [InlineData(4, 1, new[] { "3", "March" }, "* * * ? 3/3 * *")]
+    [InlineData(4, 2, new[] { "March", "June" }, "* * * ? 3,6 * *")]
+    [InlineData(4, 3, new[] { "March", "June" }, "* * * ? 3-6 * *")]
+    [InlineData(5, 1, new string[0], "* * * ? * * YYYY/1")]
+    [InlineData(5, 2, new string[0], "* * * ? * * YYYY")]
+    [InlineData(5, 3, new string[0], "* * * ? * * YYYY-YYYY")]
     public void EachTabsChoiceWritesItsFieldOfTheExpression(int tab, int choice, string[] picks, string expected)
     {
+        expected = expected.Replace("YYYY", $"{DateTime.Now.Year}");
         CronTriggerDTO reported = null;
         var cut = RenderLoaded<CronBuilder>(p => p.Add(x => x.CronTriggerDTOChanged, x => reported = x));
         Assert.Equal("* * * ? * * *", cut.Instance.CronTriggerDTO.CronExpression);
@@ -131,14 +140,18 @@ public class CronBuilderTests : ClientContext
 
         Assert.Equal(expected, reported?.CronExpression);
         Assert.Contains("Cron Expression: " + expected, cut.Markup);
+        Assert.True(Quartz.CronExpression.IsValidExpression(expected), expected);
     }
 
     [Fact]
-    public void PickingEveryHourGivesAStar()
+    public void PickingEveryHourGivesAStarAfterTheParentRendersAgain()
     {
         CronTriggerDTO reported = null;
         var cut = RenderLoaded<CronBuilder>(p => p.Add(x => x.CronTriggerDTOChanged, x => reported = x));
+        // A parent renders again after each change, which sets the parameters again.
+        cut.Render(p => { });
         On(cut, ".ms-Tab-header", 2, x => x.Click());
+        Assert.Equal(24, cut.FindAll(".ms-Tab-panel.active .ms-ChoiceField")[2].QuerySelectorAll("option").Length);
         On(cut, ".ms-Tab-panel.active .ms-ChoiceField", 2, x => Pick(x.QuerySelector("select")!, Enumerable.Range(0, 24).Select(x => x.ToString()).ToArray()));
 
         Assert.Equal("* * * ? * * *", reported?.CronExpression);
@@ -162,10 +175,11 @@ public class DailyTimeCronTriggerTests : ClientContext
     }
 
     [Fact]
-    public void ClockEditsAndTickedDaysRebuildTheCronInTwentyFourHours()
+    public void ClockEditsAndTickedDaysRebuildTheCronInTwentyFourHoursAndAreReported()
     {
         var value = new DailyCronTriggerDTO { ExecutionTime = new TimeSpan(15, 5, 0), DaysOfWeek = { Days = [DayOfWeek.Friday, DayOfWeek.Monday] } };
-        var cut = RenderLoaded<DailyTimeCronTrigger>(p => p.Add(x => x.Value, value));
+        var reported = new List<DailyCronTriggerDTO>();
+        var cut = RenderLoaded<DailyTimeCronTrigger>(p => p.Add(x => x.Value, value).Add(x => x.ValueChanged, x => reported.Add(x)));
         Assert.Equal("0 5 15 ? * MON,FRI *", value.CronExpression);
 
         On(cut, "input.ms-SpinButton", 0, x => x.Change("12"));
@@ -177,6 +191,24 @@ public class DailyTimeCronTriggerTests : ClientContext
 
         Assert.Equal(new TimeSpan(0, 45, 0), value.ExecutionTime);
         Assert.Equal("0 45 0 ? * SUN,MON,FRI *", value.CronExpression);
+        Assert.NotEmpty(reported);
+        Assert.All(reported, x => Assert.Same(value, x));
+    }
+
+    [Fact]
+    public void AnotherTriggerIsShownWithoutChangingThePreviousOne()
+    {
+        var first = new DailyCronTriggerDTO { ExecutionTime = new TimeSpan(15, 5, 0), DaysOfWeek = { Days = [DayOfWeek.Monday] } };
+        var second = new DailyCronTriggerDTO { ExecutionTime = new TimeSpan(9, 30, 0), DaysOfWeek = { Days = [DayOfWeek.Tuesday] } };
+        var cut = RenderLoaded<DailyTimeCronTrigger>(p => p.Add(x => x.Value, first));
+
+        cut.Render(p => p.Add(x => x.Value, second));
+        On(cut, ".ms-CheckboxGroup input", 4, x => x.Change(true));
+
+        Assert.Equal("9 : 30 AM", cut.Find(".displayText").TextContent);
+        Assert.Equal((new TimeSpan(15, 5, 0), "0 5 15 ? * MON *"), (first.ExecutionTime, first.CronExpression));
+        Assert.Equal([DayOfWeek.Monday], first.DaysOfWeek.Days);
+        Assert.Equal("0 30 9 ? * TUE,FRI *", second.CronExpression);
     }
 }
 
@@ -204,7 +236,7 @@ public class ClockTests : ClientContext
         var hours = new List<int>();
         var minutes = new List<int>();
         var cut = Render<Clock>(p => p.Add(x => x.HourChanged, x => hours.Add(x)).Add(x => x.MinuteChanged, x => minutes.Add(x)));
-        cut.WaitForAssertion(() => Assert.NotEmpty(ClockModule.Invocations["GetWidthAndHeight"]));
+        cut.WaitForAssertion(() => Assert.NotEmpty(ClockModule.Invocations["GetWidthAndHeight"]), TimeSpan.FromSeconds(10));
         // Degrees clockwise from twelve o'clock, on a circle of 100 px round the centre.
         void Drag(double degrees) => On(cut, ".clockContainer", 0, x => x.PointerMove(new PointerEventArgs
         {
@@ -215,9 +247,11 @@ public class ClockTests : ClientContext
         On(cut, ".clockContainer", 0, x => x.PointerDown());
         Drag(47);
         Assert.Equal("transform: rotate(60deg);", cut.Find(".hand").GetAttribute("style"));
+        // Straight up, with the pointer just right of the centre.
+        Drag(5);
         Drag(-100);
         On(cut, ".clockContainer", 0, x => x.PointerUp());
-        Assert.Equal([2, 9], hours);
+        Assert.Equal([2, 12, 9], hours);
         Assert.Equal("05", cut.Find(".hours span").TextContent);
 
         On(cut, ".clockContainer", 0, x => x.PointerDown());
@@ -225,7 +259,7 @@ public class ClockTests : ClientContext
         Drag(-94);
         On(cut, ".clockContainer", 0, x => x.PointerUp());
         Assert.Equal([16, 44], minutes);
-        Assert.Equal([2, 9], hours);
+        Assert.Equal([2, 12, 9], hours);
     }
 }
 
@@ -277,5 +311,52 @@ public class ScheduleEditorTests : ClientContext
         Assert.Equal((new TimeSpan(20, 30, 0), new TimeSpan(5, 59, 59)), (value.StartTime, value.EndTime));
         Assert.Equal((15, RepeatUnit.Minute, false, 4), (value.RepeatInterval, value.Unit, value.RepeatForever, value.RepeatCount));
         Assert.Equal([DayOfWeek.Monday, DayOfWeek.Friday], value.DaysOfWeek.Days);
+    }
+}
+
+public class MembersTests : ClientContext
+{
+    [Fact]
+    public void EditsInsideANewValueReachTheParent()
+    {
+        var first = new JobMembersData();
+        var second = new JobMembersData();
+        var reported = new List<JobMembersData>();
+        var cut = Render<Members>(p => p.Add(x => x.InitValue, first).Add(x => x.ValueChanged, x => reported.Add(x)));
+        cut.Render(p => p.Add(x => x.InitValue, second));
+        reported.Clear();
+
+        cut.InvokeAsync(() => first.AllMembers = false).Wait();
+        cut.InvokeAsync(() => second.AllMembers = false).Wait();
+
+        cut.WaitForAssertion(() => Assert.Equal([second], reported));
+        Assert.Equal("display: block;", cut.FindAll("div[style^=display]")[^1].GetAttribute("style"));
+    }
+}
+
+public class OverviewTests : ClientContext
+{
+    [Fact]
+    public void AnActionWhoseRequestThrowsShowsTheNetworkError()
+    {
+        // The listener's answer holds no bool, so reading the action's answer throws.
+        Services.AddBlazoredToast();
+        var toasts = Render<BlazoredToasts>();
+        var cut = Render<SYRORIX.JobScheduler.Client.UI.Pages.Index>();
+        cut.WaitForAssertion(() => cut.FindAll("button").Single(x => x.TextContent.EndsWith("Standby")));
+
+        On(cut, "button", cut.FindAll("button").ToList().FindIndex(x => x.TextContent.EndsWith("Standby")), x => x.Click());
+
+        toasts.WaitForAssertion(() => Assert.Contains("Network error has occured. Please check settings or the server.", toasts.Markup));
+    }
+}
+
+public class TaskExTests
+{
+    [Fact]
+    public async Task AConditionThatThrowsEndsTheWaitWithItsException()
+    {
+        await Assert.ThrowsAsync<InvalidOperationException>(() => TaskEx.WaitUntil(() => throw new InvalidOperationException()));
+        await Assert.ThrowsAsync<InvalidOperationException>(() => TaskEx.WaitWhile(() => throw new InvalidOperationException()));
     }
 }

@@ -168,14 +168,19 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         await Http.PostRequest<bool, AddTriggerDTO>("Scheduler/AddTrigger", PluginJobTests.Trigger("listed", TriggerType.DailyCron, Folder));
         var trigger = (await Service.Scheduler.GetTrigger(new TriggerKey("listed")))!;
         // The list gives whole seconds.
-        string Shown(DateTimeOffset utc) => $"{TimeZoneInfo.ConvertTimeFromUtc(utc.UtcDateTime.AddTicks(-(utc.Ticks % TimeSpan.TicksPerSecond)), Zone)}";
+        string Shown(DateTimeOffset utc, TimeZoneInfo zone) => $"{TimeZoneInfo.ConvertTimeFromUtc(utc.UtcDateTime.AddTicks(-(utc.Ticks % TimeSpan.TicksPerSecond)), zone)}";
         var cut = Open("Triggers");
 
         Wait(cut, () => Assert.NotNull(TriggerRow(cut, "listed")));
         Assert.Single(cut.FindAll("td[style*=grid-column]"), x => x.TextContent == "Write Values");
         Assert.Contains("Next Fire Time (IST)", cut.Markup);
-        Assert.Equal(["listed", "DEFAULT", "Write Values", Shown(trigger.StartTimeUtc), "", "", Shown(trigger.GetNextFireTimeUtc()!.Value)],
+        Assert.Equal(["listed", "DEFAULT", "Write Values", Shown(trigger.StartTimeUtc, Zone), "", "", Shown(trigger.GetNextFireTimeUtc()!.Value, Zone)],
             TriggerRow(cut, "listed")!.Children.Take(7).Select(x => x.TextContent));
+
+        // "local", which Settings saves for the machine's zone, shows the times in that zone.
+        Config.Configuration.UiConfig.TimeZoneID = "local";
+        var local = Open("Triggers");
+        Wait(local, () => Assert.Equal(Shown(trigger.StartTimeUtc, TimeZoneInfo.Local), TriggerRow(local, "listed")!.Children[3].TextContent));
 
         Do(cut, () => TriggerRow(cut, "listed")!.QuerySelector(".ms-Icon--Delete")!.ParentElement!.Click());
         Assert.Equal("Do you want to delete listed?", cut.Find(".ms-Modal h1").TextContent);
@@ -293,9 +298,16 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
         Do(cut, () => cut.FindAll("input.ms-SpinButton")[1].Change("5601"));
         Assert.Equal(5601, Saved().ServerConfig.ServerPort);
         Do(cut, () => cut.FindAll(".ms-Toggle input")[1].Change(true));
+        Assert.Equal("local", Saved().UiConfig.TimeZoneID);
+
+        // Opened again, the page reads local display back as on and keeps it.
+        var again = Open("Settings");
+        Wait(again, () => Assert.Contains(tokyo.DisplayName, again.FindAll("select option").Select(x => x.TextContent)));
+        Assert.True(again.FindAll(".ms-Toggle input")[1].HasAttribute("checked"));
+        Assert.Equal("local", Saved().UiConfig.TimeZoneID);
+        Do(again, () => again.FindAll(".ms-Toggle input")[1].Change(false));
         Assert.Equal(TimeZoneInfo.Local.Id, Saved().UiConfig.TimeZoneID);
-        Do(cut, () => cut.FindAll(".ms-Toggle input")[1].Change(false));
-        Do(cut, () => Pick(cut.Find("select"), tokyo.DisplayName!));
+        Do(again, () => Pick(again.Find("select"), tokyo.DisplayName!));
         Assert.Equal(tokyo.Id, Saved().UiConfig.TimeZoneID);
     }
 
@@ -317,12 +329,18 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
     }
 
     [Fact]
-    public async Task AServiceThatRefusesTheConnectionAnswersCouldNotConnect()
+    public async Task AServiceThatRefusesTheConnectionOrIsNotDiscoveredAnswersCouldNotConnect()
     {
         var config = new JsonConfigService("SYRORIX Task Scheduler");
         config.Configuration.ServerConfig = new() { ServerLocation = "127.0.0.1", ServerPort = ServiceFactory.FreePort() };
 
         var result = await new HttpUtil2(config, new NetworkDiscovery(0, false)).GetRequest<List<TriggerDTO>>("Trigger/GetTriggers");
+
+        Assert.Equal((HttpStatusCode.InternalServerError, "Could not Connect"), (result.Status, result.Errors.Keys.Single()));
+
+        // Discovery that finds no server leaves the configured address.
+        config.Configuration.ServerConfig.CanAutoDiscovery = true;
+        result = await new HttpUtil2(config, new NetworkDiscovery(0, false)).GetRequest<List<TriggerDTO>>("Trigger/GetTriggers");
 
         Assert.Equal((HttpStatusCode.InternalServerError, "Could not Connect"), (result.Status, result.Errors.Keys.Single()));
     }

@@ -40,7 +40,8 @@ namespace TorviLix.Utilities.Http
 					};
 				}
 			}
-			else
+			// Without a server found by discovery, the configured address is used.
+			if (_httpClient == null)
 			{
 				_httpClient = new HttpClient
 				{
@@ -56,7 +57,7 @@ namespace TorviLix.Utilities.Http
 			var count = 0;
 			foreach (var query in args)
 			{
-				stringPost.Append($"{(count > 0 ? "&" : "?")}{query.Name}={query.Value}");
+				stringPost.Append($"{(count > 0 ? "&" : "?")}{query.Name}={WebUtility.UrlEncode(query.Value)}");
 				count++;
 			}
 
@@ -194,7 +195,7 @@ namespace TorviLix.Utilities.Http
 			var count = 0;
 			foreach (var query in args)
 			{
-				stringPost.Append($"{(count > 0 ? "&" : "?")}{query.Name}={query.Value}");
+				stringPost.Append($"{(count > 0 ? "&" : "?")}{query.Name}={WebUtility.UrlEncode(query.Value)}");
 				count++;
 			}
 
@@ -208,6 +209,14 @@ namespace TorviLix.Utilities.Http
 				};
 			}
 
+			if (response.StatusCode == HttpStatusCode.InternalServerError)
+			{
+				return new ResponseContent<T>()
+				{
+					Status = HttpStatusCode.InternalServerError
+				};
+			}
+
 			var returnObj = JsonSerializer.Deserialize<GetResponse<T>>(await response.Content.ReadAsStringAsync(), new JsonSerializerOptions
 			{
 				PropertyNameCaseInsensitive = true
@@ -215,7 +224,7 @@ namespace TorviLix.Utilities.Http
 
 			return new ResponseContent<T>
 			{
-				Content = returnObj.Content,
+				Content = returnObj == null ? default(T) : returnObj.Content,
 				Status = response.StatusCode
 			};
 		}

@@ -217,8 +217,9 @@ public partial class Clock
         }
         else
         {
+            // Straight up on the right half gives step 0, which reads the label "12".
             var hour = (int)_handAngle / 30;
-            if (hour == 0) { hour++; }
+            if (hour == 0) { hour = 12; }
             return int.Parse(_currentLables[hour - 1]);
         }
     }

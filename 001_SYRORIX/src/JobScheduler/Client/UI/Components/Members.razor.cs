@@ -43,6 +43,12 @@ public partial class Members
         set
         {
             if (_value == value) return;
+            // After initialization the Updated subscription moves to the new object.
+            if (_eventsRegistered)
+            {
+                _value.Updated -= ValueUpdated;
+                value.Updated += ValueUpdated;
+            }
             _value = value;
             // Notifies only when the reference changes. Edits inside the same object arrive
             // through Updated.
@@ -56,6 +62,7 @@ public partial class Members
     {
         if (!_eventsRegistered)
             Value.Updated += ValueUpdated;
+        _eventsRegistered = true;
     }
 
     /// <summary>

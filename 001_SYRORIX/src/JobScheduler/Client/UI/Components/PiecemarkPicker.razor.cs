@@ -45,15 +45,16 @@ public partial class PiecemarkPicker
 
     /// <summary>
     /// A null or empty job name skips the request, as does a non-OK response. In both cases the
-    /// previous list stays shown.
+    /// previous list stays shown. An answer for a job that is no longer chosen is dropped.
     /// </summary>
     private async void GetPiecemarks()
     {
         if (!string.IsNullOrEmpty(JobName))
         {
-            var response = await HTTP.GetRequest<List<string>>("Syrorix/GetPiecemarksForJob", new QueryStringParam("jobName", JobName));
+            var jobName = JobName;
+            var response = await HTTP.GetRequest<List<string>>("Syrorix/GetPiecemarksForJob", new QueryStringParam("jobName", jobName));
             
-            if (response.Status == HttpStatusCode.OK) 
+            if (response.Status == HttpStatusCode.OK && jobName == JobName) 
             { 
                 _piecemarks = response.Content; 
                 StateHasChanged();

@@ -73,7 +73,7 @@ public class Vector2D
     public override bool Equals(object obj)
     {
         // Requires the exact type, so an instance of a derived type is never equal.
-        if(obj.GetType() == typeof(Vector2D))
+        if(obj?.GetType() == typeof(Vector2D))
         {
             Vector2D v = (Vector2D)obj;
             return v.X == X && v.Y == Y;

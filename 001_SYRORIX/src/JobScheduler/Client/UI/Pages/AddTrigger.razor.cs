@@ -344,6 +344,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
 
         void DailyCronUpdated(DailyCronTriggerDTO trigger)
         {
+            // The editor is kept when the page takes a fetched trigger, so a late report of the
+            // schedule it showed before must not replace the fetched one.
+            if (trigger != this.Model.DailyCronTrigger) return;
             this.Model.DailyCronTrigger = trigger;
             
         }

@@ -289,34 +289,42 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
         }
 
         /// <summary>
-        /// async void from a click callback; an unknown action throws inside it rather than to the
-        /// caller.
+        /// async void from a click callback; a request that throws (or an unknown action) shows the
+        /// network error instead of reaching the caller.
         /// </summary>
         private async void DoAction(ActionToPreform action)
         {
             ResponseContent<bool> x;
 
-            switch (action)
+            try
             {
-                case ActionToPreform._Start:
-                    // All actions are issued as GET requests; the server answers with a bool
-                    // meaning success.
-                    x = await Http.GetRequest<bool>("SchedulerData/Start");
-                    break;
-                case ActionToPreform.Standby:
-                    x = await Http.GetRequest<bool>("SchedulerData/Standby");
-                    break;
-                case ActionToPreform.ShutDown:
-                    x = await Http.GetRequest<bool>("SchedulerData/Shutdown");
-                    break;
-                case ActionToPreform.PauseAll:
-                    x = await Http.GetRequest<bool>("SchedulerData/PauseAll");
-                    break;
-                case ActionToPreform.ResumeAll:
-                    x = await Http.GetRequest<bool>("SchedulerData/ResumeAll");
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException(nameof(action));
+                switch (action)
+                {
+                    case ActionToPreform._Start:
+                        // All actions are issued as GET requests; the server answers with a bool
+                        // meaning success.
+                        x = await Http.GetRequest<bool>("SchedulerData/Start");
+                        break;
+                    case ActionToPreform.Standby:
+                        x = await Http.GetRequest<bool>("SchedulerData/Standby");
+                        break;
+                    case ActionToPreform.ShutDown:
+                        x = await Http.GetRequest<bool>("SchedulerData/Shutdown");
+                        break;
+                    case ActionToPreform.PauseAll:
+                        x = await Http.GetRequest<bool>("SchedulerData/PauseAll");
+                        break;
+                    case ActionToPreform.ResumeAll:
+                        x = await Http.GetRequest<bool>("SchedulerData/ResumeAll");
+                        break;
+                    default:
+                        throw new ArgumentOutOfRangeException(nameof(action));
+                }
+            }
+            catch (Exception)
+            {
+                Toast.ShowError("Network error has occured. Please check settings or the server.");
+                return;
             }
 
             // Reloads the dashboard only when the request is OK and reports true; otherwise

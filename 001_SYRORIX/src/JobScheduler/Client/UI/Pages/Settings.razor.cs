@@ -99,8 +99,9 @@ public class Settings : ComponentBase
             if (value)
                 DisplayTimeZone = new TimeZoneDTO() { Id = TimeZoneInfo.Local.Id };
             // The zone id is written and saved again here, so enabling local saves twice: once in
-            // DisplayTimeZone and once here.
-            Configuration.Configuration.UiConfig.TimeZoneID = DisplayTimeZone.Id;
+            // DisplayTimeZone and once here. Local display is stored as "local", which loading
+            // reads back as on.
+            Configuration.Configuration.UiConfig.TimeZoneID = value ? "local" : DisplayTimeZone.Id;
             Configuration.Save();
         }
     }
@@ -112,10 +113,11 @@ public class Settings : ComponentBase
         {
             // The comparison is by reference, so a new TimeZoneDTO with the same Id still counts
             // as a change and saves. OnParametersSet always passes a new instance, so it always
-            // saves.
-            if ((object)_displayTimeZone == value) return;
+            // saves. The picker's placeholder and a zone missing from its list come without an
+            // id and are not taken; while local display is on, "local" stays stored.
+            if ((object)_displayTimeZone == value || string.IsNullOrEmpty(value?.Id)) return;
             _displayTimeZone = value;
-            Configuration.Configuration.UiConfig.TimeZoneID = value.Id;
+            Configuration.Configuration.UiConfig.TimeZoneID = DisplayTimeInLocal ? "local" : value.Id;
             Configuration.Save();
         }
     }
@@ -133,13 +135,12 @@ public class Settings : ComponentBase
         Port = Configuration.Configuration.ServerConfig.ServerPort;
 
         // The local toggle is on only when the stored id is exactly "local". If this sets it to
-        // true, the setter replaces the zone with TimeZoneInfo.Local's id, and the next line then
-        // overwrites that with the stored id.
+        // true, the setter replaces the zone with TimeZoneInfo.Local's id.
         DisplayTimeInLocal = Configuration.Configuration.UiConfig.TimeZoneID == "local";
 
-        // Runs last, so the stored id wins over the zone picked by DisplayTimeInLocal above. If
-        // the stored id was "local", "local" is saved back.
-        DisplayTimeZone = new() { Id = Configuration.Configuration.UiConfig.TimeZoneID };
+        // Runs last, so the stored id wins over the zone picked by DisplayTimeInLocal above,
+        // except that "local" gives the machine's zone to the picker and stays stored.
+        DisplayTimeZone = new() { Id = DisplayTimeInLocal ? TimeZoneInfo.Local.Id : Configuration.Configuration.UiConfig.TimeZoneID };
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

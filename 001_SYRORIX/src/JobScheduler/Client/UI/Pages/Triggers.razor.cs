@@ -48,8 +48,9 @@ public class Triggers : ComponentBase
     protected override void OnParametersSet()
     {
         // The header suffix uses only the standard-time abbreviation, so during daylight time the
-        // label can differ from the offset actually shown in the rows.
-        _timeZoneAbbr = $"({TZNames.GetAbbreviationsForTimeZone(Config.Configuration.UiConfig.TimeZoneID, CultureInfo.CurrentCulture.Name).Standard})";
+        // label can differ from the offset actually shown in the rows. "local" is the machine's
+        // zone.
+        _timeZoneAbbr = $"({TZNames.GetAbbreviationsForTimeZone(Config.Configuration.UiConfig.TimeZoneID == "local" ? TimeZoneInfo.Local.Id : Config.Configuration.UiConfig.TimeZoneID, CultureInfo.CurrentCulture.Name).Standard})";
     }
 
     /// <summary>
@@ -60,10 +61,14 @@ public class Triggers : ComponentBase
     {
         _isLoading = true;
         var res = await HTTP.GetRequest<List<TriggerDTO>>("Trigger/GetTriggers");
-        // On any status other than OK, the previous list is kept and no error is shown.
+        // On any status other than OK, the previous list is kept and an error is shown.
         if (res.Status == HttpStatusCode.OK)
         {
             _triggers = res.Content;
+        }
+        else
+        {
+            Toast.ShowError("Could not load the triggers");
         }
         _isLoading = false;
 
@@ -157,8 +162,8 @@ public class Triggers : ComponentBase
             foreach (var trigger in _triggers)
             {
                 // The zone is looked up once per row and throws if the stored id is not a system
-                // zone id. This includes the "local" value that Settings can save.
-                var timeZone = TimeZoneInfo.FindSystemTimeZoneById(Config.Configuration.UiConfig.TimeZoneID);
+                // zone id. The "local" value that Settings saves is the machine's zone.
+                var timeZone = Config.Configuration.UiConfig.TimeZoneID == "local" ? TimeZoneInfo.Local : TimeZoneInfo.FindSystemTimeZoneById(Config.Configuration.UiConfig.TimeZoneID);
                 // System triggers keep their cells but hide the edit and delete buttons, so the
                 // grid columns stay aligned.
                 var buttonStyle = "display: " + (trigger.Type == TriggerType.System ? "none" : "block") + ";";

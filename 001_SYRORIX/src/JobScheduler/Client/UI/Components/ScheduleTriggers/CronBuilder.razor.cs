@@ -51,9 +51,9 @@ public partial class CronBuilder : ComponentBase
 
     private int _selectedEveryYear { get; set; } = 1;
     private List<int> _selectedYears { get; set; } = new List<int>();
-    private int _selectedStartingYear { get; set; }
-    private int _selectedBetweenStartYear { get; set; }
-    private int _selectedBetweenEndYear { get; set; }
+    private int _selectedStartingYear { get; set; } = DateTime.Now.Year;
+    private int _selectedBetweenStartYear { get; set; } = DateTime.Now.Year;
+    private int _selectedBetweenEndYear { get; set; } = DateTime.Now.Year;
     private string _cronYear { get; set; } = "*";
 
     private int _selectedEveryDay { get; set; } = 1;
@@ -90,89 +90,91 @@ public partial class CronBuilder : ComponentBase
     public EventCallback<CronTriggerDTO> CronTriggerDTOChanged { get; set; }
 
     /// <summary>
-    /// Adds to the lists on every parameter set without clearing them first, so any later call
-    /// appends another copy of every value.
+    /// Fills the lists on the first parameter set; later sets leave them as they are.
     /// </summary>
     protected override void OnParametersSet()
     {
-        // build collections
-        for (int i = 0; i <= 60; i++)
+        // build collections once
+        if (_years.Count == 0)
         {
-            // Zero belongs only to the zero-based lists. It is also added to _oneToTweleve, which
-            // therefore offers 0 to 12.
-            if (i == 0)
+            for (int i = 0; i <= 60; i++)
             {
-                _zeroToFiftyNine.Add(i);
-                _zeroToTwintyThree.Add(i);
-                _oneToTweleve.Add(i);
-            }
-            else if (i <= 12)
-            {
-                _oneToSixty.Add(i);
-                _zeroToFiftyNine.Add(i);
-                _zeroToTwintyThree.Add(i);
-                _oneToTwintyFour.Add(i);
-                _oneToTweleve.Add(i);
-            }
-            else if (i <= 23)
-            {
-                _oneToSixty.Add(i);
-                _zeroToFiftyNine.Add(i);
-                _zeroToTwintyThree.Add(i);
-                _oneToTwintyFour.Add(i);
-            }
-            else if (i == 60)
-            {
-                _oneToSixty.Add(i);
-            }
-            else
-            {
-                _oneToSixty.Add(i);
-                _zeroToFiftyNine.Add(i);
-            }
-
-            // Twenty-four falls in the final else branch, so it is added to _oneToTwintyFour
-            // separately here.
-            if (i == 24)
-                _oneToTwintyFour.Add(i);
-
-            if (i > 0 && i <= 31)
-            {
-                _oneToThirtyOne.Add(i);
-                var value = "";
-                // Only 1, 2 and 3 get their own suffix; every other day gets "th", so 21 becomes
-                // "21th". Each suffix is always two characters long, which the Substring calls
-                // further down depend on.
-                switch (i)
+                // Zero belongs only to the zero-based lists. It is also added to _oneToTweleve,
+                // which therefore offers 0 to 12.
+                if (i == 0)
                 {
-                    case 1:
-                        value = "st";
-                        break;
-                    case 2:
-                        value = "nd";
-                        break;
-                    case 3:
-                        value = "rd";
-                        break;
-                    default:
-                        value = "th";
-                        break;
+                    _zeroToFiftyNine.Add(i);
+                    _zeroToTwintyThree.Add(i);
+                    _oneToTweleve.Add(i);
+                }
+                else if (i <= 12)
+                {
+                    _oneToSixty.Add(i);
+                    _zeroToFiftyNine.Add(i);
+                    _zeroToTwintyThree.Add(i);
+                    _oneToTwintyFour.Add(i);
+                    _oneToTweleve.Add(i);
+                }
+                else if (i <= 23)
+                {
+                    _oneToSixty.Add(i);
+                    _zeroToFiftyNine.Add(i);
+                    _zeroToTwintyThree.Add(i);
+                    _oneToTwintyFour.Add(i);
+                }
+                else if (i == 60)
+                {
+                    _oneToSixty.Add(i);
+                }
+                else
+                {
+                    _oneToSixty.Add(i);
+                    _zeroToFiftyNine.Add(i);
                 }
 
-                _places.Add($"{i}{value}");
-                if (i < 6)
-                    _placesOneToFive.Add($"{i}{value}");
-            }
-        }
+                // Twenty-four falls in the final else branch, so it is added to _oneToTwintyFour
+                // separately here.
+                if (i == 24)
+                    _oneToTwintyFour.Add(i);
 
-        var currentDateTime = DateTime.Now;
-        var year = currentDateTime.Year;
-        // Covers the current local year and the following 99 years. _oneToOneHundred is filled
-        // with 1 to 100 in the same loop.
-        for (int i = year; i < year + 100; i++)
-        {
-            _years.Add(i);
-            _oneToOneHundred.Add(i - year + 1);
+                if (i > 0 && i <= 31)
+                {
+                    _oneToThirtyOne.Add(i);
+                    var value = "";
+                    // Days ending in 1, 2 and 3 get their own suffix, except 11 to 13; every other
+                    // day gets "th", so 21 becomes "21st" and 12 "12th". Each suffix is always two
+                    // characters long, which the Substring calls further down depend on.
+                    switch (i is > 10 and < 14 ? 0 : i % 10)
+                    {
+                        case 1:
+                            value = "st";
+                            break;
+                        case 2:
+                            value = "nd";
+                            break;
+                        case 3:
+                            value = "rd";
+                            break;
+                        default:
+                            value = "th";
+                            break;
+                    }
+
+                    _places.Add($"{i}{value}");
+                    if (i < 6)
+                        _placesOneToFive.Add($"{i}{value}");
+                }
+            }
+
+            var currentDateTime = DateTime.Now;
+            var year = currentDateTime.Year;
+            // Covers the current local year and the following 99 years. _oneToOneHundred is filled
+            // with 1 to 100 in the same loop.
+            for (int i = year; i < year + 100; i++)
+            {
+                _years.Add(i);
+                _oneToOneHundred.Add(i - year + 1);
+            }
         }
 
         // When no expression is supplied, it starts as "every second" with day of month set to
@@ -302,7 +304,7 @@ public partial class CronBuilder : ComponentBase
         else if (selected.Count == 12)
             _cronMonth = "*";
         else
-            _cronMonth = string.Join(',', selected);
+            _cronMonth = string.Join(',', selected.Select(x => _months.IndexOf(x) + 1));
 
         UpdateCronExpression();
     }
@@ -315,15 +317,15 @@ public partial class CronBuilder : ComponentBase
                 _cronMonth = "*";
                 break;
             case CronSelectType.Every:
-                // Month names are written as the full names from _months, such as "March/2" or
-                // "January-June", and not as three-letter abbreviations or numbers.
-                _cronMonth = $"{_selectedStartingMonth}/{_selectedEveryMonth}";
+                // Months are written as their numbers, so March every 2 months gives "3/2" and
+                // January to June "1-6".
+                _cronMonth = $"{_months.IndexOf(_selectedStartingMonth) + 1}/{_selectedEveryMonth}";
                 break;
             case CronSelectType.Specific:
                 SelectedMonthsChanged(_selectedMonths);
                 break;
             case CronSelectType.Between:
-                _cronMonth = $"{_selectedBetweenStartMonth}" + "-" + $"{_selectedBetweenEndMonth}";
+                _cronMonth = $"{_months.IndexOf(_selectedBetweenStartMonth) + 1}" + "-" + $"{_months.IndexOf(_selectedBetweenEndMonth) + 1}";
                 UpdateCronExpression();
                 break;
         }
@@ -335,7 +337,7 @@ public partial class CronBuilder : ComponentBase
     {
         _selectedYears = selected.ToList();
         if (selected.Count == 0)
-            _cronYear = "1";
+            _cronYear = $"{_years[0]}";
         else if (selected.Count == _years.Count)
             _cronYear = "*";
         else

@@ -105,16 +105,21 @@ namespace SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers
                     return;
                 }
 
+                // The field setters below write into the incoming DTO, rebuilding its time from the
+                // parts, and report nothing until it is copied in.
+                _isReady = false;
+                var executionTime = value.ExecutionTime;
+                _value = value;
                 TimeZone = value.TimeZone;
 
                 // Converts the 24-hour stored time to the 12-hour clock. Hour 12 becomes 12 PM,
                 // hour 0 becomes 12 AM, and hour 15 becomes 3 PM.
-                if (value.ExecutionTime.Hours == 12)
+                if (executionTime.Hours == 12)
                 {
                     ExecutionTimeHour = 12;
                     ExecutionTimeIsAM = false;
                 }
-                else if (value.ExecutionTime.Hours == 0)
+                else if (executionTime.Hours == 0)
                 {
                     ExecutionTimeHour = 12;
                     ExecutionTimeIsAM = true;
@@ -123,15 +128,12 @@ namespace SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers
                 {
                     // Hours 1 to 11 stay as they are and are AM. Hours 13 to 23 lose 12 and are
                     // PM.
-                    ExecutionTimeHour = value.ExecutionTime.Hours % 12;
-                    ExecutionTimeIsAM = value.ExecutionTime.Hours < 12;
+                    ExecutionTimeHour = executionTime.Hours % 12;
+                    ExecutionTimeIsAM = executionTime.Hours < 12;
                 }
 
-                ExecutionTimeMinute = value.ExecutionTime.Minutes;
+                ExecutionTimeMinute = executionTime.Minutes;
                 SelectedDaysOfWeek = value.DaysOfWeek.Days;
-                // _value is assigned after the field setters have run, so those setters write into
-                // the previous DTO and not the incoming one.
-                _value = value;
                 InvokeValueChanged();
                 this.StateHasChanged();
                 _isReady = true;
@@ -205,13 +207,12 @@ namespace SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers
         }
 
         /// <summary>
-        /// Clears the ready flag on every parameter pass. If Value keeps the same instance, its
-        /// setter returns early and the flag stays false, so later edits are not reported until a
-        /// new instance arrives.
+        /// Sets the ready flag after every parameter pass, so edits made after it are reported
+        /// whether or not Value brought a new instance.
         /// </summary>
         protected override void OnParametersSet()
         {
-            this._isReady = false;
+            this._isReady = true;
         }
 
         public List<DayOfWeek> SelectedDaysOfWeek

@@ -25,8 +25,8 @@ public class ToggleComponent : ComponentBase
             {
                 var element = (JsonElement)value;
                 // JSON true/false print as "true"/"false"; the lower-casing also lets a JSON
-                // string such as "True" be read, while any other text throws.
-                Value = Convert.ToBoolean(element.ToString().ToLower());
+                // string such as "True" be read, while any other text throws. JSON null is false.
+                Value = Convert.ToBoolean(element.ValueKind == JsonValueKind.Null ? null : element.ToString().ToLower());
             }
             else
             {
