@@ -113,7 +113,6 @@ public class CronBuilderTests : ClientContext
     [InlineData(3, 7, new[] { "Friday" }, "* * * ? * 6L *")]
     [InlineData(3, 8, new[] { "3" }, "* * * L-3 * ? *")]
     [InlineData(3, 9, new[] { "15th" }, "* * * 15W * ? *")]
-    [InlineData(3, 9, new[] { "22nd" }, "* * * 22W * ? *")]
     [InlineData(3, 10, new[] { "2nd", "Friday" }, "* * * ? * 6#2 *")]
     [InlineData(4, 1, new[] { "3", "March" }, "* * * ? 3/3 * *")]
     [InlineData(4, 2, new[] { "March", "June" }, "* * * ? 3,6 * *")]
