@@ -292,8 +292,9 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
             _misfireOptionsForJobType = _misfireOptions[triggerType];
 
             // DynamicComponent gets the whole dictionary. Keys left from another schedule type
-            // would be passed to a component that does not declare them.
-            _parameters.Clear();
+            // would be passed to a component that does not declare them. A new dictionary is
+            // built, as a render already under way keeps the one it holds with its own type.
+            _parameters = new Dictionary<string, object>();
             //build fragments to render on trigger page depend on which radio is chosen
             switch (triggerType)
             {
