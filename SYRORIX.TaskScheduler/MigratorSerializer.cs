@@ -26,8 +26,7 @@ public class MigratorSerializer : IObjectSerializer
     {
         try
         {
-            T jobData = jsonSerializer.DeSerialize<T>(data);
-            return jobData;
+            return jsonSerializer.DeSerialize<T>(data);
         }
         catch (Exception)
         {

@@ -215,7 +215,7 @@ public class Program
 public class SDS2PluginTypeLoader : ITypeLoadHelper
 {
     private const string QuartzAssemblyTypePostfix = ", Quartz";
-    private const string QuartzJobsAssemblyTypePostifx = ", Quartz.Jobs";
+    private const string QuartzJobsAssemblyTypePostfix = ", Quartz.Jobs";
 
     public virtual void Initialize()
     {
@@ -243,7 +243,7 @@ public class SDS2PluginTypeLoader : ITypeLoadHelper
             string fallbackTypeName = name.Substring(
                     0,
                     name.Length - QuartzAssemblyTypePostfix.Length
-            ) + QuartzJobsAssemblyTypePostifx;
+            ) + QuartzJobsAssemblyTypePostfix;
 
             t = Type.GetType(fallbackTypeName);
         }
@@ -274,7 +274,7 @@ public class SDS2PluginTypeLoader : ITypeLoadHelper
     /// <summary>
     /// The third argument is ignored; the lookup is always case-sensitive.
     /// </summary>
-    private Type FindType(Assembly assembly, string name, bool bollVal)
+    private Type FindType(Assembly assembly, string name, bool ignoreCase)
     {
         return assembly.GetType(name);
     }

@@ -10,7 +10,7 @@ namespace TorviLix.Utilities.Http
     {
         Task<ResponseContent<T>> GetRequest<T>(string url, params QueryStringParam[] args);
         Task<ResponseContent<T>> PostRequest<T>(string url, T content);
-        Task<ResponseContent<T>> PostRequest<T, Y>(string url, Y Content);
+        Task<ResponseContent<T>> PostRequest<T, Y>(string url, Y content);
         Task<ResponseContent<T>> DeleteRequest<T>(string url, params QueryStringParam[] args);
     }
 }

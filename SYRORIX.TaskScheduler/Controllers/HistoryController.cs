@@ -37,11 +37,11 @@ public class HistoryController : ControllerBase
         var history = _scheduler.Context.GetExecutionHistoryStore();
 
         // Takes at most the 100 latest records, listed newest first.
-        var recentsEvents = await history.FilterLast(100);
+        var recentEvents = await history.FilterLast(100);
 
         var items = new List<HistoryItemDTO>();
 
-        foreach (var h in recentsEvents.OrderByDescending(x => x.ActualFireTimeUtc))
+        foreach (var h in recentEvents.OrderByDescending(x => x.ActualFireTimeUtc))
         {
             var state = HistoryStateType.Success;
             var endTime = h.FinishedTimeUtc;
@@ -82,8 +82,7 @@ public class HistoryController : ControllerBase
             // display.
             if (attribute != null)
             {
-                var orignalName = attribute.ConstructorArguments[0];
-                name = Convert.ToString(orignalName.Value)??"";
+                name = Convert.ToString(attribute.ConstructorArguments[0].Value) ?? "";
             }
 
             // Duration prints as hh:mm:ss, so whole days drop: 26 hours shows 02:00:00.

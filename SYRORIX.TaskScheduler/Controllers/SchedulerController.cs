@@ -12,7 +12,7 @@ using TimeZoneNames;
 
 namespace SYRORIX.TaskScheduler.Controllers
 {
-    internal static class Extentsions
+    internal static class Extensions
     {
         public static string ToDefaultFormat(this DateTime date)
         {
@@ -140,14 +140,13 @@ namespace SYRORIX.TaskScheduler.Controllers
 
                 try
                 {
-                    ResponseContent<List<JobParameter>> jsonr = new()
+                    ResponseContent<List<JobParameter>> responseContent = new()
                     {
                         Content = jobParameters,
                         Status = HttpStatusCode.OK
                     };
-                    var json = JsonSerializer.Serialize(jsonr);
-                    var g = JsonSerializer.Deserialize<ResponseContent<List<JobParameter>>>(json);
-                    return new OkObjectResult(g);
+                    var json = JsonSerializer.Serialize(responseContent);
+                    return new OkObjectResult(JsonSerializer.Deserialize<ResponseContent<List<JobParameter>>>(json));
                 }
                 catch (Exception e)
                 {
@@ -186,7 +185,7 @@ namespace SYRORIX.TaskScheduler.Controllers
             {
                 case JobParameterType.Char: return string.Empty;
                 case JobParameterType.Double: return 0.0;
-                case JobParameterType.Integer: return (int)0;
+                case JobParameterType.Integer: return 0;
                 case JobParameterType.String: return string.Empty;
                 case JobParameterType.Bool: return false;
                 case JobParameterType.Date:

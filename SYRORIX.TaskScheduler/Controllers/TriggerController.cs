@@ -52,7 +52,7 @@ namespace SYRORIX.TaskScheduler.Controllers
             list = list.OrderBy(x => x.JobKey).ToList();
             // Starts as null so the first item always gets a header, because a JobKey string is
             // never null.
-            var old = (string)null;
+            string old = null;
  
             // Marks the first trigger of each job, so the client can draw one header per job. For
             // jobs A, A, B, the flags are true, false, true.
@@ -78,15 +78,14 @@ namespace SYRORIX.TaskScheduler.Controllers
                 // When the key is absent, FirstOrDefault on the key/value pairs returns a default
                 // pair whose Value is null. That null value sends the code to the plain Cron
                 // result.
-                var attrs = (from x in trigger.JobDataMap where x.Key == Consts.JobType select x).FirstOrDefault();
-                if (attrs.Value != null)
+                var jobTypeEntry = (from x in trigger.JobDataMap where x.Key == Consts.JobType select x).FirstOrDefault();
+                if (jobTypeEntry.Value != null)
                 {
                     // The stored value must be a string holding the integer of a TriggerType
                     // member, for example the value of DailyCron.
-                    return (TriggerType)int.Parse((string)attrs.Value);
+                    return (TriggerType)int.Parse((string)jobTypeEntry.Value);
                 }
-                var base_trigger_type = TriggerType.Cron;
-                return base_trigger_type;
+                return TriggerType.Cron;
             }
             if (trigger is IDailyTimeIntervalTrigger)
             {
@@ -120,13 +119,12 @@ namespace SYRORIX.TaskScheduler.Controllers
             // A job class can set its display name through JobNameAttribute. Without it, the job
             // key name is shown.
             var attribute = attrs.FirstOrDefault(x => x.AttributeType == typeof(Plugins.JobNameAttribute));
-            string job_name = trigger.JobKey.Name;
+            string jobName = trigger.JobKey.Name;
 
             if (attribute != null)
             {
                 // The display name is taken from the attribute's first constructor argument.
-                var xx = attribute.ConstructorArguments[0];
-                job_name = System.Convert.ToString(xx.Value) ?? "";
+                jobName = System.Convert.ToString(attribute.ConstructorArguments[0].Value) ?? "";
             }
 
             return new TriggerDTO()
@@ -137,7 +135,7 @@ namespace SYRORIX.TaskScheduler.Controllers
                 IsPaused = state == TriggerState.Paused,
                 JobKey = trigger.JobKey.ToString(),
                 JobGroup = trigger.JobKey.Group,
-                JobName = job_name,
+                JobName = jobName,
                 StartTime = trigger.StartTimeUtc.UtcDateTime.ToDefaultFormat(),
                 EndTime = trigger.FinalFireTimeUtc?.UtcDateTime.ToDefaultFormat(),
                 LastFireTime = trigger.GetPreviousFireTimeUtc()?.UtcDateTime.ToDefaultFormat(),
@@ -158,12 +156,11 @@ namespace SYRORIX.TaskScheduler.Controllers
             var attrs = job.JobType.CustomAttributes.ToList();
             AddTriggerDTO dto;
             var attribute = attrs.FirstOrDefault(x => x.AttributeType == typeof(Plugins.JobNameAttribute));
-            string job_name = trigger.JobKey.Name;
+            string jobName = trigger.JobKey.Name;
 
             if (attribute != null)
             {
-                var xx = attribute.ConstructorArguments[0];
-                job_name = System.Convert.ToString(xx.Value) ?? "";
+                jobName = System.Convert.ToString(attribute.ConstructorArguments[0].Value) ?? "";
             }
 
             // Only the section that matches TriggerType is filled by the switch below. The other
@@ -178,7 +175,7 @@ namespace SYRORIX.TaskScheduler.Controllers
                 Description = trigger.Description,
                 Calendar = trigger.CalendarName,
                 IsNew = false,
-                Job = job_name,
+                Job = jobName,
                 Priority = trigger.Priority,
                 IsCopy = false,
                 MapData = await GetJobParams(trigger.JobDataMap, trigger),
@@ -341,7 +338,7 @@ namespace SYRORIX.TaskScheduler.Controllers
         private SimpleTriggerDTO GetSimpleTrigger(ISimpleTrigger trigger)
         {
             // Splits the Quartz repeat TimeSpan into a unit and a count for the client.
-            var (unit, interval) = Utils.Utils.RepeatIntervalT0RepeatUnit(trigger.RepeatInterval);
+            var (unit, interval) = Utils.Utils.RepeatIntervalToRepeatUnit(trigger.RepeatInterval);
             var dto = new SimpleTriggerDTO()
             {
                 RepeatCount = trigger.RepeatCount,

@@ -23,7 +23,7 @@ namespace SYRORIX.TaskScheduler.Utils
         /// Keeps only the largest nonzero part: 1 h 30 min gives (Hours, 1). Zero or negative spans
         /// give (Milliseconds, -1).
         /// </summary>
-        public static (RepeatUnit RepeatUnit, int repeatInterval) RepeatIntervalT0RepeatUnit(TimeSpan ts)
+        public static (RepeatUnit RepeatUnit, int repeatInterval) RepeatIntervalToRepeatUnit(TimeSpan ts)
         {
             if (ts.Days > 0)
                 return (RepeatUnit.Days, ts.Days);
