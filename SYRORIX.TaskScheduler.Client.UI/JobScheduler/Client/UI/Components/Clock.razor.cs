@@ -28,7 +28,7 @@ public partial class Clock
 
     List<string> _hourLabels = new() { "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11", "12" };
     List<string> _minuteLabels = new() { "05", "10", "15", "20", "25", "30", "35", "40", "45", "50", "55", "00" };
-    List<string> _currentLables = new();
+    List<string> _currentLabels = new();
 
     bool _currentlySelectingHours = true;
     bool _hoursIsChanging;
@@ -47,12 +47,12 @@ public partial class Clock
             _currentlySelectingHours = value;
             if (value)
             {
-                _currentLables = _hourLabels;
+                _currentLabels = _hourLabels;
                 SetHourHand();
             }
             else
             {
-                _currentLables = _minuteLabels;
+                _currentLabels = _minuteLabels;
                 SetMinuteHand();
             }
         }
@@ -138,16 +138,16 @@ public partial class Clock
         await Task.Delay(100);
         // The script returns width, height, distance from the window top and distance from the
         // window left, in that order; the centre is the element's half size plus its offset.
-        var widthAndheight = await (await Module).InvokeAsync<double[]>("GetWidthAndHeight", _guid);
-        var HowFarIsFromTopOfWindow = widthAndheight[2];
-        var howFarIsFromLeftSideOfWindow = widthAndheight[3];
-        _centerX = widthAndheight[0] / 2 + howFarIsFromLeftSideOfWindow;
-        _centerY = widthAndheight[1] / 2 + HowFarIsFromTopOfWindow;
+        var widthAndHeight = await (await Module).InvokeAsync<double[]>("GetWidthAndHeight", _guid);
+        var howFarIsFromTopOfWindow = widthAndHeight[2];
+        var howFarIsFromLeftSideOfWindow = widthAndHeight[3];
+        _centerX = widthAndHeight[0] / 2 + howFarIsFromLeftSideOfWindow;
+        _centerY = widthAndHeight[1] / 2 + howFarIsFromTopOfWindow;
     }
 
     protected override void OnInitialized()
     {
-        _currentLables = _hourLabels;
+        _currentLabels = _hourLabels;
         // Labels are set first because the mode setter returns early when the mode is already
         // hours and would then leave the list empty.
         CurrentlySelectingHours = true;
@@ -174,13 +174,13 @@ public partial class Clock
     {
         if (_pointerIsDown)
         {
-            Vector2D pointerPositon = new(args.ClientX, args.ClientY);
+            Vector2D pointerPosition = new(args.ClientX, args.ClientY);
             // The vector runs from the pointer to the centre, so a pointer straight above the
             // centre measures an angle of 0 against the downward screen axis.
-            Vector2D handVector = new Vector2D(_centerX, _centerY) - pointerPositon;
+            Vector2D handVector = new Vector2D(_centerX, _centerY) - pointerPosition;
             handVector = handVector.Normalize();
-            var refrenceVector = new Vector2D(0, 1);
-            double angle = refrenceVector.AngleBetweenVectors(handVector) * (180 / Math.PI);
+            var referenceVector = new Vector2D(0, 1);
+            double angle = referenceVector.AngleBetweenVectors(handVector) * (180 / Math.PI);
             if (CurrentlySelectingHours)
             {
                 // The angle alone cannot tell left from right, so the side of the centre the
@@ -213,14 +213,14 @@ public partial class Clock
             // A hand pointing straight up gives step 0, which is raised to 1 so the label index
             // stays in range.
             if (hour == 0) { hour++; }
-            return int.Parse(_currentLables[hour - 1]);
+            return int.Parse(_currentLabels[hour - 1]);
         }
         else
         {
             // Straight up on the right half gives step 0, which reads the label "12".
             var hour = (int)_handAngle / 30;
             if (hour == 0) { hour = 12; }
-            return int.Parse(_currentLables[hour - 1]);
+            return int.Parse(_currentLabels[hour - 1]);
         }
     }
     private int ProcessMinutes(double angle, bool isLessThan)

@@ -27,7 +27,7 @@ public class ColoredContainer : ComponentBase
         __builder.AddAttribute(1, "class", "coloredContianer");
         // The background colour sits under the gradient image, so it shows only where the gradient
         // does not paint, for example when the gradient colours are unset or invalid.
-        __builder.AddAttribute(2, "style", "background-color: " + (string)(Color) + ";  background-image: linear-gradient(" + (string)(GradientColor1) + ", " + (string)(GradientColor2) + ");");
+        __builder.AddAttribute(2, "style", "background-color: " + Color + ";  background-image: linear-gradient(" + GradientColor1 + ", " + GradientColor2 + ");");
         __builder.AddAttribute(3, "b-04hc89q5o7");
         __builder.OpenElement(4, "div");
         __builder.AddAttribute(5, "class", "topLineContainer");
@@ -35,8 +35,8 @@ public class ColoredContainer : ComponentBase
         __builder.OpenElement(7, "div");
         __builder.AddAttribute(8, "b-04hc89q5o7");
         // The icon and the top text share one row; the bottom text gets its own block below.
-        __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.Icon.Icon>(9);
-        __builder.AddAttribute(10, "IconType", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<TorviLix.BlazorFluentUI.Components.Icon.IconTypes>(Icon));
+        __builder.OpenComponent<Icon>(9);
+        __builder.AddAttribute(10, "IconType", Icon);
         __builder.CloseComponent();
         __builder.CloseElement();
         __builder.AddMarkupContent(11, "\r\n        ");
@@ -53,5 +53,4 @@ public class ColoredContainer : ComponentBase
         __builder.CloseElement();
         __builder.CloseElement();
     }
-#pragma warning restore 1998
 }

@@ -67,7 +67,7 @@ public class DirectoryBrowser : ComponentBase
         __builder.AddAttribute(2, "b-i5lb6ou53n");
         __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.Button.DefaultButton>(3);
         __builder.AddAttribute(4, "Text", "Select Folder");
-        __builder.AddAttribute(5, "OnClick", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<EventCallback<MouseEventArgs>>(EventCallback.Factory.Create<MouseEventArgs>(this, OpenDirectoryBrowser)));
+        __builder.AddAttribute(5, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, OpenDirectoryBrowser));
         __builder.CloseComponent();
         __builder.AddMarkupContent(6, "\r\n    ");
         __builder.OpenElement(7, "div");
@@ -76,5 +76,4 @@ public class DirectoryBrowser : ComponentBase
         __builder.CloseElement();
         __builder.CloseElement();
     }
-#pragma warning restore 1998
 }

@@ -19,5 +19,4 @@ public class Header : ComponentBase
         __builder.AddContent(3, Text);
         __builder.CloseElement();
     }
-#pragma warning restore 1998
 }

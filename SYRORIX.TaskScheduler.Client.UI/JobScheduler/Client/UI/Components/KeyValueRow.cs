@@ -26,7 +26,7 @@ public class KeyValueRow : ComponentBase
         __builder.AddAttribute(3, "b-kg167a3q91");
         __builder.OpenElement(4, "div");
         // A width of 0, the default, gives the label column no set width.
-        __builder.AddAttribute(5, "style", "width: " + (string)(FirstColumnWidth).ToString() + "px;");
+        __builder.AddAttribute(5, "style", "width: " + FirstColumnWidth.ToString() + "px;");
         __builder.AddAttribute(6, "b-kg167a3q91");
         __builder.AddContent(7, Key);
         __builder.CloseElement();
@@ -38,5 +38,4 @@ public class KeyValueRow : ComponentBase
         __builder.CloseElement();
         __builder.CloseElement();
     }
-#pragma warning restore 1998
 }

@@ -49,12 +49,11 @@ public class DoubleSpinButton : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.SpinButton.SpinButton>(0);
-        __builder.AddAttribute(1, "MinValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(0));
+        __builder.AddAttribute(1, "MinValue", 0.0);
         // Wires the spin button to Value through its DecimalValue parameter, so user edits go
         // through the setter and raise ValueChanged.
-        __builder.AddAttribute(2, "DecimalValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(Value));
-        __builder.AddAttribute(3, "DecimalValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<double>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<double>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Value = __value, Value))));
+        __builder.AddAttribute(2, "DecimalValue", Value);
+        __builder.AddAttribute(3, "DecimalValueChanged", EventCallback.Factory.Create<double>(this, value => Value = value));
         __builder.CloseComponent();
     }
-#pragma warning restore 1998
 }

@@ -49,10 +49,9 @@ public class IntSpinButton : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.SpinButton.SpinButton>(0);
-        __builder.AddAttribute(1, "MinValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<double>(0));
-        __builder.AddAttribute(2, "WholeValue", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int>(Value));
-        __builder.AddAttribute(3, "WholeValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<int>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<int>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Value = __value, Value))));
+        __builder.AddAttribute(1, "MinValue", 0.0);
+        __builder.AddAttribute(2, "WholeValue", Value);
+        __builder.AddAttribute(3, "WholeValueChanged", EventCallback.Factory.Create<int>(this, value => Value = value));
         __builder.CloseComponent();
     }
-#pragma warning restore 1998
 }

@@ -46,9 +46,8 @@ public class TextInput : ComponentBase
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
         __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.TextField.TextField>(0);
-        __builder.AddAttribute(1, "Value", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(Value));
-        __builder.AddAttribute(2, "ValueChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<string>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Value = __value, Value))));
+        __builder.AddAttribute(1, "Value", Value);
+        __builder.AddAttribute(2, "ValueChanged", EventCallback.Factory.Create<string>(this, value => Value = value));
         __builder.CloseComponent();
     }
-#pragma warning restore 1998
 }

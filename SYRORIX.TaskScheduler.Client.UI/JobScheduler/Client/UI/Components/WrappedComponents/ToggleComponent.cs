@@ -58,10 +58,9 @@ public class ToggleComponent : ComponentBase
     {
         __builder.OpenElement(0, "div");
         __builder.OpenComponent<TorviLix.BlazorFluentUI.Components.Toggle.Toggle>(1);
-        __builder.AddAttribute(2, "IsChecked", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(Value));
-        __builder.AddAttribute(3, "IsCheckedChanged", global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<global::Microsoft.AspNetCore.Components.EventCallback<bool>>(global::Microsoft.AspNetCore.Components.EventCallback.Factory.Create<bool>(this, global::Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => Value = __value, Value))));
+        __builder.AddAttribute(2, "IsChecked", Value);
+        __builder.AddAttribute(3, "IsCheckedChanged", EventCallback.Factory.Create<bool>(this, value => Value = value));
         __builder.CloseComponent();
         __builder.CloseElement();
     }
-#pragma warning restore 1998
 }
