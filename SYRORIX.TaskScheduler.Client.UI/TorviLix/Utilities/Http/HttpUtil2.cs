@@ -53,18 +53,18 @@ namespace TorviLix.Utilities.Http
 
 		public async Task<ResponseContent<T>> GetRequest<T>(string url, params QueryStringParam[] args)
 		{
-			var stringPost = new StringBuilder();
+			var queryString = new StringBuilder();
 			var count = 0;
 			foreach (var query in args)
 			{
-				stringPost.Append($"{(count > 0 ? "&" : "?")}{query.Name}={WebUtility.UrlEncode(query.Value)}");
+				queryString.Append($"{(count > 0 ? "&" : "?")}{query.Name}={WebUtility.UrlEncode(query.Value)}");
 				count++;
 			}
 
             HttpResponseMessage response;
             try
             {
-                response = await _httpClient.GetAsync(url + stringPost.ToString());
+                response = await _httpClient.GetAsync(url + queryString.ToString());
             }
             catch (Exception ex)
             {
@@ -90,8 +90,6 @@ namespace TorviLix.Utilities.Http
 
 			if (response.StatusCode == HttpStatusCode.InternalServerError)
 			{
-                var sb = await response.Content.ReadAsStringAsync();
-                
 				return new ResponseContent<T>()
 				{
                     Errors = new Dictionary<string, List<string>> { { "Internal Server Error", new List<string>() { "Internal Server Error" } } },
@@ -191,15 +189,15 @@ namespace TorviLix.Utilities.Http
 
         public async Task<ResponseContent<T>> DeleteRequest<T>(string url, params QueryStringParam[] args)
 		{
-			var stringPost = new StringBuilder();
+			var queryString = new StringBuilder();
 			var count = 0;
 			foreach (var query in args)
 			{
-				stringPost.Append($"{(count > 0 ? "&" : "?")}{query.Name}={WebUtility.UrlEncode(query.Value)}");
+				queryString.Append($"{(count > 0 ? "&" : "?")}{query.Name}={WebUtility.UrlEncode(query.Value)}");
 				count++;
 			}
 
-			var response = await _httpClient.DeleteAsync(url + stringPost.ToString());
+			var response = await _httpClient.DeleteAsync(url + queryString.ToString());
 
 			if (response.StatusCode == HttpStatusCode.Unauthorized)
 			{

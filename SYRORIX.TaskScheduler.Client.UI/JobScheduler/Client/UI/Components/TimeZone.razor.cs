@@ -24,7 +24,7 @@ public partial class TimeZone
     }
 
     [Parameter]
-    public bool DisplayLable { get; set; } = true;
+    public bool DisplayLabel { get; set; } = true;
 
     [Parameter]
     public EventCallback<TimeZoneDTO> SelectedTimeZoneChanged { get; set; }
@@ -33,8 +33,8 @@ public partial class TimeZone
 
     protected override async Task OnInitializedAsync()
     {
-        // The label is fixed at initialization, so later changes to DisplayLable don't affect it.
-        _label = DisplayLable ? "Time Zone" : "";
+        // The label is fixed at initialization, so later changes to DisplayLabel don't affect it.
+        _label = DisplayLabel ? "Time Zone" : "";
 
         var response = await Http.GetRequest<AddTriggerUiDropDownsDTO>("Scheduler/GetTriggerPropertiesForDropDowns");
         if(response.Status == HttpStatusCode.OK)
@@ -45,7 +45,7 @@ public partial class TimeZone
             // from its own ItemsSource.
             if (SelectedTimeZone is not null && SelectedTimeZone.Id != null)
             {
-                var temp = _timeZones.FirstOrDefault(x => x.Id == SelectedTimeZone.Id);
+                var matchingTimeZone = _timeZones.FirstOrDefault(x => x.Id == SelectedTimeZone.Id);
                 // A placeholder is selected and rendered first, so the dropdown sees a changed
                 // selection before the matched item is assigned.
                 SelectedTimeZone = new() { Id = "" };
@@ -55,8 +55,8 @@ public partial class TimeZone
                     StateHasChanged();
                 });
 
-                // temp is null when the Id isn't in the fetched list.
-                SelectedTimeZone = temp!;
+                // matchingTimeZone is null when the Id isn't in the fetched list.
+                SelectedTimeZone = matchingTimeZone!;
             }
             else
             {

@@ -38,7 +38,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
 
         QuartzJobDTO? _selectedJob;
         MisfireDTO? _selectedMisFire;
-        string _selectedDRABETRO2Job = "";
+        string _selectedSds2Job = "";
         EditContext? _editContext;
         Type? _scheduleType = typeof(CronBuilder);
 
@@ -167,7 +167,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                     // its key name.
                     this.Model.Job = _selectedJob?.Name ?? this.Model.Job;
                     await TaskEx.WaitUntil(() => _misfireOptionsForJobType.Count > 0, 25);
-                    // Taken from the fetched type's list, which TriggerTypeChaged may not have
+                    // Taken from the fetched type's list, which TriggerTypeChanged may not have
                     // shown yet.
                     _selectedMisFire = this._misfireOptions[this.Model.TriggerType].FirstOrDefault(x => x.Value == this.Model.MisfireInstruction.Value);
                     // An instruction the page does not offer (Quartz's default when none was given)
@@ -211,7 +211,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                             case JobParameterType.Directory:
                                 // Only text-valued parameters can be blank here. Whitespace-only
                                 // counts as blank.
-                                if (string.IsNullOrEmpty(((object)jp.Value)?.ToString()?.Trim()))
+                                if (string.IsNullOrEmpty(jp.Value?.ToString()?.Trim()))
                                 {
                                     isValid = false;
                                     errorList.Add(jp.Name + " is invalid");
@@ -219,7 +219,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                                 break;
                             case JobParameterType.String:
                             case JobParameterType.Job:
-                                if (string.IsNullOrEmpty(((object)jp.Value)?.ToString()?.Trim()))
+                                if (string.IsNullOrEmpty(jp.Value?.ToString()?.Trim()))
                                 {
                                     isValid = false;
                                     errorList.Add(jp.Name + " is invalid");
@@ -275,7 +275,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
         /// This is async void because the ChoiceGroup callback discards the task. The render the
         /// event triggers can happen before this finishes, hence the StateHasChanged at the end.
         /// </summary>
-        async void TriggerTypeChaged(TriggerType triggerType)
+        async void TriggerTypeChanged(TriggerType triggerType)
         {
             this.Model.TriggerType = triggerType;
             // This goes through the setter, so Model.MisfireInstruction is cleared too. The old
@@ -357,7 +357,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
          {
             jp.Value = jobName;
             // The Members editor is given this name as its JobName.
-            _selectedDRABETRO2Job = jobName;
+            _selectedSds2Job = jobName;
         }
 
         void PropertyUpdated(object newValue, JobParameter jp)

@@ -257,13 +257,13 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
             {
                 try
                 {
-                    ResponseContent<SchedulerDataDTO> x = await Http.GetRequest<SchedulerDataDTO>("SchedulerData/GetData");
+                    ResponseContent<SchedulerDataDTO> response = await Http.GetRequest<SchedulerDataDTO>("SchedulerData/GetData");
 
-                    if (x.Status == HttpStatusCode.OK)
+                    if (response.Status == HttpStatusCode.OK)
                     {
                         // Only a 200 replaces _data; during a refresh after an action the old data
                         // stays on screen until then.
-                        _data = x.Content;
+                        _data = response.Content;
                         _dataHasLoaded = true;
                         StateHasChanged();
                         isConnected = true;
@@ -294,7 +294,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
         /// </summary>
         private async void DoAction(ActionToPreform action)
         {
-            ResponseContent<bool> x;
+            ResponseContent<bool> response;
 
             try
             {
@@ -303,19 +303,19 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
                     case ActionToPreform._Start:
                         // All actions are issued as GET requests; the server answers with a bool
                         // meaning success.
-                        x = await Http.GetRequest<bool>("SchedulerData/Start");
+                        response = await Http.GetRequest<bool>("SchedulerData/Start");
                         break;
                     case ActionToPreform.Standby:
-                        x = await Http.GetRequest<bool>("SchedulerData/Standby");
+                        response = await Http.GetRequest<bool>("SchedulerData/Standby");
                         break;
                     case ActionToPreform.ShutDown:
-                        x = await Http.GetRequest<bool>("SchedulerData/Shutdown");
+                        response = await Http.GetRequest<bool>("SchedulerData/Shutdown");
                         break;
                     case ActionToPreform.PauseAll:
-                        x = await Http.GetRequest<bool>("SchedulerData/PauseAll");
+                        response = await Http.GetRequest<bool>("SchedulerData/PauseAll");
                         break;
                     case ActionToPreform.ResumeAll:
-                        x = await Http.GetRequest<bool>("SchedulerData/ResumeAll");
+                        response = await Http.GetRequest<bool>("SchedulerData/ResumeAll");
                         break;
                     default:
                         throw new ArgumentOutOfRangeException(nameof(action));
@@ -329,7 +329,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Pages
 
             // Reloads the dashboard only when the request is OK and reports true; otherwise
             // nothing on screen changes and no message is shown.
-            if (x.Status == HttpStatusCode.OK && x.Content == true)
+            if (response.Status == HttpStatusCode.OK && response.Content == true)
             {
                 RefreshData();
             }

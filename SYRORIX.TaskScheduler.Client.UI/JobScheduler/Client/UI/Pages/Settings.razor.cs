@@ -215,7 +215,7 @@ public class Settings : ComponentBase
         builder.AddMarkupContent(38, "<td>Display TimeZone:</td>");
         builder.OpenElement(39, "td");
         builder.OpenComponent<Components.TimeZone>(40);
-        builder.AddAttribute(41, "DisplayLable", false);
+        builder.AddAttribute(41, "DisplayLabel", false);
         builder.AddAttribute(42, "SelectedTimeZone", DisplayTimeZone);
         builder.AddAttribute(43, "SelectedTimeZoneChanged", EventCallback.Factory.Create<TimeZoneDTO>(this, value => DisplayTimeZone = value));
         builder.CloseComponent();

@@ -32,7 +32,7 @@ public class Triggers : ComponentBase
     private List<TriggerDTO> _triggers = new();
     private bool _isLoading = false;
 
-    private bool _showDeleteTriggerModel = false;
+    private bool _showDeleteTriggerModal = false;
     private string _triggerToDelete = string.Empty;
     private bool _isDeleting = false;
 
@@ -92,7 +92,7 @@ public class Triggers : ComponentBase
         // Only the name is stored. The confirmation dialog and the delete request both read it
         // from this field.
         _triggerToDelete = triggerName;
-        _showDeleteTriggerModel = true;
+        _showDeleteTriggerModal = true;
     }
 
     private async void DeleteConfirmed()
@@ -116,7 +116,7 @@ public class Triggers : ComponentBase
     private void CancelTriggerDelete()
     {
         _triggerToDelete = string.Empty;
-        _showDeleteTriggerModel = false;
+        _showDeleteTriggerModal = false;
         StateHasChanged();
     }
 
@@ -193,7 +193,7 @@ public class Triggers : ComponentBase
                 // Start and next fire times are converted without a null check. Convert.ToDateTime
                 // returns DateTime.MinValue for null, and conversion from UTC can then fail for
                 // zones with a negative offset.
-                builder.AddContent(30, (object)TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(trigger.StartTime), timeZone));
+                builder.AddContent(30, TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(trigger.StartTime), timeZone));
                 builder.CloseElement();
                 builder.OpenElement(31, "td");
                 // Optional end and last-fire times render as an empty string when null, so every
@@ -204,7 +204,7 @@ public class Triggers : ComponentBase
                 builder.AddContent(34, trigger.LastFireTime != null ? (object)TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(trigger.LastFireTime), timeZone) : "");
                 builder.CloseElement();
                 builder.OpenElement(35, "td");
-                builder.AddContent(36, (object)TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(trigger.NextFireTime), timeZone));
+                builder.AddContent(36, TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(trigger.NextFireTime), timeZone));
                 builder.CloseElement();
 
                 builder.OpenElement(37, "td");
@@ -245,9 +245,9 @@ public class Triggers : ComponentBase
         builder.OpenComponent<Modal>(54);
         builder.AddAttribute(55, "CanLightDismiss", false);
         builder.AddAttribute(56, "ShowHeader", false);
-        builder.AddAttribute(57, "ShowWindow", _showDeleteTriggerModel);
+        builder.AddAttribute(57, "ShowWindow", _showDeleteTriggerModal);
         // Light dismiss is off, so the dialog closes only through Cancel or after Delete finishes.
-        builder.AddAttribute(58, "ShowWindowChanged", EventCallback.Factory.Create<bool>(this, value => _showDeleteTriggerModel = value));
+        builder.AddAttribute(58, "ShowWindowChanged", EventCallback.Factory.Create<bool>(this, value => _showDeleteTriggerModal = value));
         builder.AddAttribute(59, "Content", (RenderFragment)(content =>
         {
             // While the request runs, the buttons are replaced by a spinner, so Delete cannot be

@@ -10,7 +10,7 @@ namespace SYRORIX.JobScheduler.Client.UI.Services
 {
     public class NetworkDiscovery : UdpBase
     {
-        protected CancellationTokenSource DiscoverGamesCancellationToken;
+        protected CancellationTokenSource DiscoverServerCancellationToken;
         public IPEndPoint ServerLocation { get; set; }
         public NetworkDiscovery(int port, bool startDiscovery) : base(new NetworkingDataService() { IsClient = true})
         {
@@ -25,18 +25,17 @@ namespace SYRORIX.JobScheduler.Client.UI.Services
 
         protected async Task DiscoverServer()
         {
-            DiscoverGamesCancellationToken = new CancellationTokenSource();
-            var ct = DiscoverGamesCancellationToken.Token;
-            var message = Encoding.ASCII.GetBytes("Ping");
+            DiscoverServerCancellationToken = new CancellationTokenSource();
+            var ct = DiscoverServerCancellationToken.Token;
 
-            for (var y = 0; y <5; y++)
+            for (var attempt = 0; attempt < 5; attempt++)
             {
-                for (var x = Port; x < (Port + MaxAmountOfServers); x++)
+                for (var port = Port; port < (Port + MaxAmountOfServers); port++)
                 {
                     try
                     {
                         if (!ct.IsCancellationRequested)
-                            EmitBroadcast("Ping", x);
+                            EmitBroadcast("Ping", port);
                     }
                     catch (Exception ex)
                     {

@@ -10,16 +10,12 @@ namespace SYRORIX.JobScheduler.Client.UI.Services
 
         public void NavigateTo(Type type)
         {
-            var temp = Navigate;
-            if (temp != null)
-                temp(type);
+            Navigate?.Invoke(type);
         }
 
         public void NavigateTo(Type type, IDictionary<string,object> parameters)
         {
-            var temp = NavigateWithParams;
-            if (temp != null)
-                temp(type, parameters);
+            NavigateWithParams?.Invoke(type, parameters);
         }
     }
 }

@@ -9,9 +9,9 @@ public partial class CronBuilder : ComponentBase
     private CronTriggerDTO _cronTriggerDTO { get; set; } = new CronTriggerDTO();
     private List<int> _oneToSixty { get; set; } = new List<int>();
     private List<int> _zeroToFiftyNine { get; set; } = new List<int>();
-    private List<int> _zeroToTwintyThree { get; set; } = new List<int>();
-    private List<int> _oneToTwintyFour { get; set; } = new List<int>();
-    private List<int> _oneToTweleve { get; set; } = new List<int>();
+    private List<int> _zeroToTwentyThree { get; set; } = new List<int>();
+    private List<int> _oneToTwentyFour { get; set; } = new List<int>();
+    private List<int> _oneToTwelve { get; set; } = new List<int>();
     private List<int> _oneToOneHundred { get; set; } = new List<int>();
     private List<int> _oneToThirtyOne { get; set; } = new List<int>();
     private List<int> _oneToSeven { get; set; } = new List<int> { 1, 2, 3, 4, 5, 6, 7 };
@@ -23,7 +23,7 @@ public partial class CronBuilder : ComponentBase
 
     private int _selectedEverySecond { get; set; } = 1;
     private int _selectedStartingSecond { get; set; }
-    private List<int> _selectedseconds { get; set; } = new List<int>();
+    private List<int> _selectedSeconds { get; set; } = new List<int>();
     private int _selectedBetweenStartSecond { get; set; }
     private int _selectedBetweenEndSecond { get; set; }
     private string _cronSecond { get; set; } = "*";
@@ -99,28 +99,28 @@ public partial class CronBuilder : ComponentBase
         {
             for (int i = 0; i <= 60; i++)
             {
-                // Zero belongs only to the zero-based lists. It is also added to _oneToTweleve,
+                // Zero belongs only to the zero-based lists. It is also added to _oneToTwelve,
                 // which therefore offers 0 to 12.
                 if (i == 0)
                 {
                     _zeroToFiftyNine.Add(i);
-                    _zeroToTwintyThree.Add(i);
-                    _oneToTweleve.Add(i);
+                    _zeroToTwentyThree.Add(i);
+                    _oneToTwelve.Add(i);
                 }
                 else if (i <= 12)
                 {
                     _oneToSixty.Add(i);
                     _zeroToFiftyNine.Add(i);
-                    _zeroToTwintyThree.Add(i);
-                    _oneToTwintyFour.Add(i);
-                    _oneToTweleve.Add(i);
+                    _zeroToTwentyThree.Add(i);
+                    _oneToTwentyFour.Add(i);
+                    _oneToTwelve.Add(i);
                 }
                 else if (i <= 23)
                 {
                     _oneToSixty.Add(i);
                     _zeroToFiftyNine.Add(i);
-                    _zeroToTwintyThree.Add(i);
-                    _oneToTwintyFour.Add(i);
+                    _zeroToTwentyThree.Add(i);
+                    _oneToTwentyFour.Add(i);
                 }
                 else if (i == 60)
                 {
@@ -132,10 +132,10 @@ public partial class CronBuilder : ComponentBase
                     _zeroToFiftyNine.Add(i);
                 }
 
-                // Twenty-four falls in the final else branch, so it is added to _oneToTwintyFour
+                // Twenty-four falls in the final else branch, so it is added to _oneToTwentyFour
                 // separately here.
                 if (i == 24)
-                    _oneToTwintyFour.Add(i);
+                    _oneToTwentyFour.Add(i);
 
                 if (i > 0 && i <= 31)
                 {
@@ -203,7 +203,7 @@ public partial class CronBuilder : ComponentBase
             case CronSelectType.Specific:
                 // Re-applies the last multi-select choice when the user switches back to this
                 // option, so the field reflects the previously picked values.
-                SelectedSecondsChanged(_selectedseconds);
+                SelectedSecondsChanged(_selectedSeconds);
                 break;
             case CronSelectType.Between:
                 _cronSecond = $"{_selectedBetweenStartSecond}-{_selectedBetweenEndSecond}";
@@ -217,7 +217,7 @@ public partial class CronBuilder : ComponentBase
 
     private void SelectedSecondsChanged(IList<int> selected)
     {
-        _selectedseconds = selected.ToList();
+        _selectedSeconds = selected.ToList();
         if (selected.Count == 0)
             _cronSecond = "0";
         else if (selected.Count == _zeroToFiftyNine.Count)
@@ -267,7 +267,7 @@ public partial class CronBuilder : ComponentBase
         _selectedHours = selected.ToList();
         if (selected.Count == 0)
             _cronHour = "0";
-        else if (selected.Count == _zeroToTwintyThree.Count)
+        else if (selected.Count == _zeroToTwentyThree.Count)
             _cronHour = "*";
         else
             _cronHour = string.Join(',', selected);

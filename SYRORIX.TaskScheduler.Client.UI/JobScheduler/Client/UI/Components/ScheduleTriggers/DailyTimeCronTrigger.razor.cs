@@ -284,8 +284,8 @@ namespace SYRORIX.JobScheduler.Client.UI.Components.ScheduleTriggers
             {
                 // Days are sorted by their Quartz number (Sunday 1 through Saturday 7), so the
                 // list is in the same order whatever order the user ticked the boxes in.
-                var cronDayOfWeektupleList = SelectedDaysOfWeek.Select(x => GetDayOfWeekMetaData(x)).OrderBy(x => x.orderOfDay).ToList();
-                daysOfWeekString = string.Join(',', cronDayOfWeektupleList.Select(x => x.daySectionValue));
+                var cronDaysOfWeek = SelectedDaysOfWeek.Select(x => GetDayOfWeekMetaData(x)).OrderBy(x => x.orderOfDay).ToList();
+                daysOfWeekString = string.Join(',', cronDaysOfWeek.Select(x => x.daySectionValue));
             }
 
             //Create the cronExpression according to https://www.quartz-scheduler.net/documentation/quartz-3.x/how-to/cronexpressions.html
