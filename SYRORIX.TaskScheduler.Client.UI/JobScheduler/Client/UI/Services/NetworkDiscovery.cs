@@ -2,7 +2,6 @@ using TorviLix.Utilities.LowLevelNetworking;
 using System;
 using System.Collections.Concurrent;
 using System.Net;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 
