@@ -1,4 +1,5 @@
 using System.Net;
+using System.Text.Json;
 using AngleSharp.Dom;
 using Blazored.Toast;
 using Bunit;
@@ -285,7 +286,13 @@ public class ClientPageTests(ClientService service) : ShellContext(service), ICl
     {
         var zones = (await Http.GetRequest<AddTriggerUiDropDownsDTO>("Scheduler/GetTriggerPropertiesForDropDowns")).Content.TimeZones;
         var tokyo = zones.Single(x => x.Id == "Asia/Tokyo");
-        Configuration Saved() => new JsonConfigService("SYRORIX Task Scheduler").Configuration;
+        // The zone picker may still be saving what it loaded, on the renderer's thread.
+        Configuration Saved()
+        {
+            for (var attempt = 0; ; attempt++)
+                try { return new JsonConfigService("SYRORIX Task Scheduler").Configuration; }
+                catch (Exception e) when (e is JsonException or IOException && attempt < 50) { Thread.Sleep(20); }
+        }
         var cut = Open("Settings");
         Wait(cut, () => Assert.Equal(zones.Select(x => x.DisplayName), cut.FindAll("select option").Select(x => x.TextContent)));
 
