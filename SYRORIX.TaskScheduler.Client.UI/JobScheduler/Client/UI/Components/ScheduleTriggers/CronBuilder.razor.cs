@@ -90,93 +90,93 @@ public partial class CronBuilder : ComponentBase
     public EventCallback<CronTriggerDTO> CronTriggerDTOChanged { get; set; }
 
     /// <summary>
-    /// Fills the lists on the first parameter set; later sets leave them as they are.
+    /// Fills the lists once, before the first parameter set.
     /// </summary>
-    protected override void OnParametersSet()
+    protected override void OnInitialized()
     {
-        // build collections once
-        if (_years.Count == 0)
+        // build collections
+        for (int i = 0; i <= 60; i++)
         {
-            for (int i = 0; i <= 60; i++)
+            // Zero belongs only to the zero-based lists. It is also added to _oneToTwelve, which
+            // therefore offers 0 to 12.
+            if (i == 0)
             {
-                // Zero belongs only to the zero-based lists. It is also added to _oneToTwelve,
-                // which therefore offers 0 to 12.
-                if (i == 0)
-                {
-                    _zeroToFiftyNine.Add(i);
-                    _zeroToTwentyThree.Add(i);
-                    _oneToTwelve.Add(i);
-                }
-                else if (i <= 12)
-                {
-                    _oneToSixty.Add(i);
-                    _zeroToFiftyNine.Add(i);
-                    _zeroToTwentyThree.Add(i);
-                    _oneToTwentyFour.Add(i);
-                    _oneToTwelve.Add(i);
-                }
-                else if (i <= 23)
-                {
-                    _oneToSixty.Add(i);
-                    _zeroToFiftyNine.Add(i);
-                    _zeroToTwentyThree.Add(i);
-                    _oneToTwentyFour.Add(i);
-                }
-                else if (i == 60)
-                {
-                    _oneToSixty.Add(i);
-                }
-                else
-                {
-                    _oneToSixty.Add(i);
-                    _zeroToFiftyNine.Add(i);
-                }
-
-                // Twenty-four falls in the final else branch, so it is added to _oneToTwentyFour
-                // separately here.
-                if (i == 24)
-                    _oneToTwentyFour.Add(i);
-
-                if (i > 0 && i <= 31)
-                {
-                    _oneToThirtyOne.Add(i);
-                    var value = "";
-                    // Days ending in 1, 2 and 3 get their own suffix, except 11 to 13; every other
-                    // day gets "th", so 21 becomes "21st" and 12 "12th". Each suffix is always two
-                    // characters long, which the Substring calls further down depend on.
-                    switch (i is > 10 and < 14 ? 0 : i % 10)
-                    {
-                        case 1:
-                            value = "st";
-                            break;
-                        case 2:
-                            value = "nd";
-                            break;
-                        case 3:
-                            value = "rd";
-                            break;
-                        default:
-                            value = "th";
-                            break;
-                    }
-
-                    _places.Add($"{i}{value}");
-                    if (i < 6)
-                        _placesOneToFive.Add($"{i}{value}");
-                }
+                _zeroToFiftyNine.Add(i);
+                _zeroToTwentyThree.Add(i);
+                _oneToTwelve.Add(i);
+            }
+            else if (i <= 12)
+            {
+                _oneToSixty.Add(i);
+                _zeroToFiftyNine.Add(i);
+                _zeroToTwentyThree.Add(i);
+                _oneToTwentyFour.Add(i);
+                _oneToTwelve.Add(i);
+            }
+            else if (i <= 23)
+            {
+                _oneToSixty.Add(i);
+                _zeroToFiftyNine.Add(i);
+                _zeroToTwentyThree.Add(i);
+                _oneToTwentyFour.Add(i);
+            }
+            else if (i == 60)
+            {
+                _oneToSixty.Add(i);
+            }
+            else
+            {
+                _oneToSixty.Add(i);
+                _zeroToFiftyNine.Add(i);
             }
 
-            var currentDateTime = DateTime.Now;
-            var year = currentDateTime.Year;
-            // Covers the current local year and the following 99 years. _oneToOneHundred is filled
-            // with 1 to 100 in the same loop.
-            for (int i = year; i < year + 100; i++)
+            // Twenty-four falls in the final else branch, so it is added to _oneToTwentyFour
+            // separately here.
+            if (i == 24)
+                _oneToTwentyFour.Add(i);
+
+            if (i > 0 && i <= 31)
             {
-                _years.Add(i);
-                _oneToOneHundred.Add(i - year + 1);
+                _oneToThirtyOne.Add(i);
+                var value = "";
+                // Days ending in 1, 2 and 3 get their own suffix, except 11 to 13; every other
+                // day gets "th", so 21 becomes "21st" and 12 "12th". Each suffix is always two
+                // characters long, which the Substring calls further down depend on.
+                switch (i is > 10 and < 14 ? 0 : i % 10)
+                {
+                    case 1:
+                        value = "st";
+                        break;
+                    case 2:
+                        value = "nd";
+                        break;
+                    case 3:
+                        value = "rd";
+                        break;
+                    default:
+                        value = "th";
+                        break;
+                }
+
+                _places.Add($"{i}{value}");
+                if (i < 6)
+                    _placesOneToFive.Add($"{i}{value}");
             }
         }
 
+        var currentDateTime = DateTime.Now;
+        var year = currentDateTime.Year;
+        // Covers the current local year and the following 99 years. _oneToOneHundred is filled
+        // with 1 to 100 in the same loop.
+        for (int i = year; i < year + 100; i++)
+        {
+            _years.Add(i);
+            _oneToOneHundred.Add(i - year + 1);
+        }
+    }
+
+    protected override void OnParametersSet()
+    {
         // When no expression is supplied, it starts as "every second" with day of month set to
         // "?".
         if (string.IsNullOrEmpty(CronTriggerDTO.CronExpression))
